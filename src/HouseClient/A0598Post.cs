@@ -3,9 +3,8 @@ using System.Text;
 using System.Drawing;
 using System.Collections.Generic;
 
-using Openlab.Common.Utils;
+using Openlab.Utils;
 using Openlab.Utils.Html;
-using HouseCommon;
 using HouseCommon.Model;
 using HouseCommon.Utils;
 using HousePostCommon.Model;

@@ -60,7 +60,7 @@ namespace HouseClient
                 // The form action may be relative, so it is resolved against the login page
                 // address before posting.
                 actionUrl = GetContextUrl(this.loginUrl, actionUrl);
-                this.PostHelper.PostForm(actionUrl, curPage, out html);
+                this.PostHelper.PostForm(actionUrl, curPage, ref html);
 
                 if (!string.IsNullOrEmpty(html))
                 {
@@ -69,7 +69,7 @@ namespace HouseClient
                     // the text between ".href='" and the next quote. No such redirect means the
                     // response was not the expected shape, so it is logged and reported as a form
                     // error.
-                    if (CrawlHelper.TrySubString(html, ".href='", "'", out url))
+                    if (CrawlHelper.TrySubString(html, ".href='", "'", ref url))
                     {
                         // Only a redirect ending in "do=member" counts as a login; any other
                         // target is treated as a wrong user name or password.
@@ -325,7 +325,7 @@ namespace HouseClient
                             HousePostWebPage reqPage = new HousePostWebPage();
                             reqPage.SetValue("title", img.Title);
 
-                            this.PostHelper.PostForm("http://fz.cnhouse.com/member/member.code.php?do=imgs_edit&cn=" + type + "&id=" + file_id, this.CurUrl, reqPage, null, out html); ;
+                            this.PostHelper.PostForm("http://fz.cnhouse.com/member/member.code.php?do=imgs_edit&cn=" + type + "&id=" + file_id, this.CurUrl, reqPage, null, ref html); ;
                             // Only the first image is marked as the main picture. The counter
                             // still advances when an upload returns nothing, so if the first
                             // upload is empty no image is marked.
@@ -334,7 +334,7 @@ namespace HouseClient
                                 HousePostWebPage mainPage = new HousePostWebPage();
                                 mainPage.SetValue("ismain", "1");
 
-                                this.PostHelper.PostForm("http://fz.cnhouse.com/member/member.code.php?do=imgs_edit&cn=" + type + "&id=" + file_id, this.CurUrl, mainPage, null, out html);
+                                this.PostHelper.PostForm("http://fz.cnhouse.com/member/member.code.php?do=imgs_edit&cn=" + type + "&id=" + file_id, this.CurUrl, mainPage, null, ref html);
                             }
                         }
                         ii++;
@@ -349,7 +349,7 @@ namespace HouseClient
                 }
 
                 string formUrl = GetContextUrl(this.CurUrl, this.curPage.Form.GetAttributeString("action", string.Empty));
-                this.PostHelper.PostForm(formUrl, this.curPage, out html);
+                this.PostHelper.PostForm(formUrl, this.curPage, ref html);
 
                 if (!string.IsNullOrEmpty(html))
                 {
@@ -537,7 +537,7 @@ namespace HouseClient
 
                 string res = string.Empty;
                 HousePostWebPage page = new HousePostWebPage();
-                this.PostHelper.PostForm(url, url, page, null, out res);
+                this.PostHelper.PostForm(url, url, page, null, ref res);
                 // Any response containing ":true" counts as success. The whole response is logged
                 // on failure.
                 if (res.Contains(":true"))
@@ -585,7 +585,7 @@ namespace HouseClient
 
             string res = string.Empty;
             this.curPage = new HousePostWebPage();
-            this.PostHelper.PostForm(url, url, this.curPage, null, out res);
+            this.PostHelper.PostForm(url, url, this.curPage, null, ref res);
             if (res.Contains(":true"))
             {
                 this.ItemPostStop(HousePostStatus.Create(true, "刷新成功", string.Empty));

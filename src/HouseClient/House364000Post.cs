@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Threading;
 
 using Openlab.Utils.Html;
-using Openlab.Common;
 using Openlab.Utils;
 
 namespace HouseClient
@@ -77,7 +76,7 @@ namespace HouseClient
             // The form action is relative, so it is joined to the login URL with a leading slash.
             string action = curPage.Form.GetAttributeString("action", string.Empty);
             action = GetContextUrl(loginUrl, "/" + action);
-            PostHelper.PostForm(action, curPage, out body);
+            PostHelper.PostForm(action, curPage, ref body);
             if (!string.IsNullOrEmpty(body))
             {
                 if (body.Contains("登录成功"))
@@ -98,7 +97,7 @@ namespace HouseClient
                     var error = string.Empty;
                     // The site's error text is the first <li> item in the reply; error stays empty
                     // when none is found.
-                    CrawlHelper.TrySubString(body, "<li>", "</li>", out error);
+                    CrawlHelper.TrySubString(body, "<li>", "</li>", ref error);
                     LoginCallback(false, error);//通知登录失败
                 }
             }
@@ -127,7 +126,7 @@ namespace HouseClient
         {
             string message = null;
             LogManager.Error(Tag + flag + ":" + body);
-            CrawlHelper.TrySubString(body, "<li>", "</li>", out message);
+            CrawlHelper.TrySubString(body, "<li>", "</li>", ref message);
             if (!string.IsNullOrEmpty(message))
             {
                 message = message.Replace("<font color='red'>", "");
@@ -137,15 +136,15 @@ namespace HouseClient
             }
             if (string.IsNullOrEmpty(message))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out message);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref message);
             }
             if (string.IsNullOrEmpty(message))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", out message);
+                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref message);
             }
             if (string.IsNullOrEmpty(message))
             {
-                CrawlHelper.TrySubString(body, "'msg':'", "'", out message);
+                CrawlHelper.TrySubString(body, "'msg':'", "'", ref message);
             }
             if (string.IsNullOrEmpty(message))
             {
@@ -202,7 +201,7 @@ namespace HouseClient
                         }
                         if (title.Contains("缩略图"))
                         {
-                            CrawlHelper.TrySubString(item.HTML, "openwinx('", "'", out saveImg);
+                            CrawlHelper.TrySubString(item.HTML, "openwinx('", "'", ref saveImg);
                             continue;
                         }
                         if (title.Contains("截止时间"))
@@ -424,7 +423,7 @@ namespace HouseClient
                             // The stored file path is read from the first val("...") call in the
                             // upload reply's script; if that text is missing, thumbPath stays
                             // empty and an empty thumb is posted.
-                            CrawlHelper.TrySubString(thumbResultBody, "val(\"", "\"", out thumbPath);
+                            CrawlHelper.TrySubString(thumbResultBody, "val(\"", "\"", ref thumbPath);
                             curPage.SetValue("thumb", thumbPath);
                         }
                         else
@@ -436,7 +435,7 @@ namespace HouseClient
 
                     // The listing form is posted as multipart through the image-upload path; the
                     // thumbnail path set above travels in the "thumb" field of this same form.
-                    PostHelper.UploadImages(action, CurUrl, curPage, null, out body);
+                    PostHelper.UploadImages(action, CurUrl, curPage, null, ref body);
 
                     if (body.Contains("发布成功"))
                     {
@@ -510,7 +509,7 @@ namespace HouseClient
                 // wanted one will match first.
                 if (currentVal.IndexOf(text) > -1 || text.IndexOf(currentVal) > -1)
                 {
-                    CrawlHelper.TrySubString(source,"value=\"","\"",out value);
+                    CrawlHelper.TrySubString(source,"value=\"","\"", ref value);
                     break;
                 }
                 i++;
@@ -533,7 +532,7 @@ namespace HouseClient
             var form = new HousePostWebPage();
             // An empty form is posted to the delete URL; any reply containing 成功 counts as
             // deleted.
-            PostHelper.PostForm(url, url, form, null, out body);
+            PostHelper.PostForm(url, url, form, null, ref body);
 
             if (!string.IsNullOrEmpty(body) && body.Contains("成功"))
             {

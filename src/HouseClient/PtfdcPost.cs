@@ -1,6 +1,5 @@
 using HousePostCommon.Model;
-using Openlab.Common.Logging;
-using Openlab.Common.Utils;
+using Openlab.Utils;
 using Openlab.Utils.Html;
 using System;
 using System.Collections;

@@ -1,5 +1,4 @@
 using Openlab.Utils;
-using Openlab.Utils.Api;
 using Openlab.Utils.Html;
 using System;
 using System.Collections;
