@@ -23,11 +23,11 @@ public class SitesFixture : IDisposable
     {
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        Port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
-        Server = new SiteServer(port, "broker", Password);
+        Server = new SiteServer(Port, "broker", Password);
         Server.Start();
-        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Port);
         HouseGlobal.CurrentUser = new UserInfo { DisplayName = "张先生", Mobile = "13905951234", Telephone = "0595-22881234", OICQ = "80001234" };
 
         string folder = Path.Combine(Path.GetTempPath(), "house-photos");
@@ -43,6 +43,8 @@ public class SitesFixture : IDisposable
     }
 
     public SiteServer Server { get; private set; }
+
+    public int Port { get; private set; }
 
     public List<HouseImage> Photos = new List<HouseImage>();
 
