@@ -1,9 +1,11 @@
 // Stand-in for the listing websites that the site classes post to, which can't be reached here:
 // what the sites share — the account check, a session cookie, form reading in the site's encoding,
-// and the store of photos and listings under new ids.
+// captcha pictures, and the store of photos and listings under new ids.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -15,6 +17,7 @@ namespace Sites
     public abstract class Site
     {
         private readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
+        private readonly Random random = new Random();
         private int lastId = 100;
 
         protected Site(SiteServer server, Encoding encoding, params string[] hosts)
@@ -35,6 +38,11 @@ namespace Sites
         public Dictionary<string, Listing> Listings { get; private set; }
 
         public Dictionary<string, Photo> Photos { get; private set; }
+
+        /// <summary>
+        /// The code of the last captcha picture drawn, as a broker would read it off the picture.
+        /// </summary>
+        public string LastCode { get; private set; }
 
         public abstract void Serve(Exchange x);
 
@@ -57,12 +65,51 @@ namespace Sites
             Session session;
             if (cookie == null || !sessions.TryGetValue(cookie.Value, out session))
             {
-                session = new Session();
-                string id = Guid.NewGuid().ToString("N");
-                sessions[id] = session;
-                x.Response.AppendHeader("Set-Cookie", "SID=" + id + "; path=/");
+                session = new Session { Id = Guid.NewGuid().ToString("N") };
+                sessions[session.Id] = session;
+                x.Response.AppendHeader("Set-Cookie", "SID=" + session.Id + "; path=/");
             }
             return session;
+        }
+
+        /// <summary>
+        /// Answers with a picture of a new random code, which the session keeps.
+        /// </summary>
+        protected void WriteCaptcha(Exchange x)
+        {
+            // each digit drawn as a seven-segment display: its segments a to g, and their corners
+            string[] digits = { "abcdef", "bc", "abdeg", "abcdg", "bcfg", "acdfg", "acdefg", "abc", "abcdefg", "abcdfg" };
+            Point[] ends = { new Point(0, 0), new Point(8, 0), new Point(8, 9), new Point(8, 18), new Point(0, 18), new Point(0, 9) };
+            x.Session.Code = LastCode = random.Next(10000).ToString("0000");
+            using (Bitmap bitmap = new Bitmap(64, 24))
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            using (Pen pen = new Pen(Color.DarkBlue, 2))
+            using (MemoryStream png = new MemoryStream())
+            {
+                graphics.Clear(Color.White);
+                for (int i = 0; i < 4; i++)
+                {
+                    int left = 6 + i * 15, top = 3;
+                    foreach (char segment in digits[x.Session.Code[i] - '0'])
+                    {
+                        int n = "abcdefg".IndexOf(segment);
+                        Point from = n == 6 ? ends[5] : ends[n], to = n == 6 ? ends[2] : ends[(n + 1) % 6];
+                        graphics.DrawLine(pen, left + from.X, top + from.Y, left + to.X, top + to.Y);
+                    }
+                }
+                bitmap.Save(png, ImageFormat.Png);
+                x.Write(png.ToArray(), "image/png");
+            }
+        }
+
+        /// <summary>
+        /// Whether code is the session's captcha; a code is good for one try.
+        /// </summary>
+        protected static bool CheckCode(Exchange x, string code)
+        {
+            bool right = x.Session.Code != null && string.Equals(x.Session.Code, code, StringComparison.OrdinalIgnoreCase);
+            x.Session.Code = null;
+            return right;
         }
 
         protected Photo AddPhoto(Exchange x, string fileField, string urlFolder)
@@ -88,7 +135,14 @@ namespace Sites
 
     public class Session
     {
+        public string Id { get; set; }
+
         public bool LoggedIn { get; set; }
+
+        /// <summary>
+        /// The code of the captcha picture last drawn for the session.
+        /// </summary>
+        public string Code { get; set; }
     }
 
     public class Listing

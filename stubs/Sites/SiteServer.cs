@@ -18,6 +18,7 @@ namespace Sites
             User = user;
             Password = password;
             listener.Prefixes.Add("http://*:" + port + "/");
+            sites.Add(new A0598Site(this));
             sites.Add(new CnHouseSite(this));
         }
 

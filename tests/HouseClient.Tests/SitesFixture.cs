@@ -105,6 +105,14 @@ public class SitesFixture : IDisposable
     }
 
     /// <summary>
+    /// Answers each captcha the class asks for with the code of the stand-in's last picture.
+    /// </summary>
+    public static void AnswerCaptchas(HousePostBase post, Site site)
+    {
+        post.InputImageCode += e => post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
+    }
+
+    /// <summary>
     /// Runs the action on the items as the program does and gives each item's result.
     /// </summary>
     public static List<HousePostStatus> Run(HousePostBase site, HousePostAction action, params HouseData[] items)

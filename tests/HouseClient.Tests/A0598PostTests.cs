@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using HouseClient;
+using HousePostCommon.Model;
+using Sites;
+using Xunit;
+
+[Collection("Sites")]
+public class A0598PostTests
+{
+    private readonly SitesFixture sites;
+    private readonly A0598Site site;
+
+    public A0598PostTests(SitesFixture sites)
+    {
+        this.sites = sites;
+        site = sites.Server.Site<A0598Site>();
+    }
+
+    [Fact]
+    public void LoginAsksForTheCaptchaAgainWhenItIsRefused()
+    {
+        A0598Post post = new A0598Post();
+        List<string> refusals = new List<string>();
+        post.InputImageCode += e =>
+        {
+            Assert.NotNull(e.Image);
+            post.InputImageCodeCallback("wrong", (ok, message) => refusals.Add(message));
+            post.ReGetImageCode();
+            post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
+        };
+
+        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
+        Assert.Equal(new[] { "验证码错误，请重新输入" }, refusals);
+        Assert.True(post.CheckLogin());
+    }
+
+    [Fact]
+    public void PostStoresTheSaleListingWithItsPhotos()
+    {
+        A0598Post post = new A0598Post();
+        SitesFixture.AnswerCaptchas(post, site);
+        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
+        HouseData sale = sites.Sale();
+        sale.Wymc = "三元区";
+
+        HousePostStatus status = SitesFixture.Run(post, HousePostAction.Post, sale).Single();
+
+        Assert.True(status.Success, status.Message);
+        Assert.Equal("http://2s.a0598.com/view.asp?idno=" + status.DataRefId, status.Message);
+        Listing listing = site.Listings[status.DataRefId];
+        Assert.Equal("12", listing.Kind);
+        Assert.Equal(new[] { "正祥城精装三房南北通透满五年唯一住房急售", "120", "89.5", "5", "2008" },
+            new[] { "title", "price", "mianji", "floor", "niandai" }.Select(n => listing.Fields[n]));
+        Assert.Equal(new[] { "2", "3", "1", "3", "2", "1", "1" },
+            new[] { "area", "zx", "wylx", "fx_s", "fx_t", "fx_w", "fx_y" }.Select(n => listing.Fields[n]));
+        Assert.Equal(new[] { "照片1", "照片2" }, listing.Photos.Select(p => p.Title));
+    }
+}
