@@ -554,9 +554,9 @@ namespace HouseClient
             else
             {
                 if (CurrentHouseData.RentData.RentTypeString == "合租")
-                    mgrUrl = "http://www.596fc.com/house/frontmgr.php?type=1";
-                else
                     mgrUrl = "http://www.596fc.com/house/frontmgr.php?type=3";
+                else
+                    mgrUrl = "http://www.596fc.com/house/frontmgr.php?type=1";
                 
             }
 

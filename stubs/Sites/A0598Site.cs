@@ -95,11 +95,6 @@ namespace Sites
             }
         }
 
-        private static string Hidden(string name, string value)
-        {
-            return "<input type='hidden' name='" + name + "' value='" + value + "'>";
-        }
-
         private static string ListingForm(string session)
         {
             return "<form id='frm' name='frm' action='exeadd.asp' method='post'>" + session + Hidden("groupitems", string.Empty) + "<table>"
@@ -117,21 +112,12 @@ namespace Sites
         {
             return "<div id='info" + type + "' style='display:none'><table>"
                 + "<tr><td>物业类型：</td><td>" + Radios("wylx", "普通住宅", "别墅", "写字楼", "商铺") + "</td></tr>"
-                + "<tr><td>房型：</td><td>" + Numbers("fx_s", 1) + "室" + Numbers("fx_t", 0) + "厅" + Numbers("fx_w", 0) + "卫" + Numbers("fx_y", 0) + "阳台</td></tr>"
+                + "<tr><td>房型：</td><td>" + Select("fx_s", "1", "2", "3", "4", "5") + "室" + Select("fx_t", "0", "1", "2", "3") + "厅"
+                + Select("fx_w", "0", "1", "2", "3") + "卫" + Select("fx_y", "0", "1", "2", "3") + "阳台</td></tr>"
                 + "<tr><td>楼层：</td><td><input name='floor'></td></tr>"
                 + "<tr><td>面积：</td><td><input name='mianji'>平方米</td></tr>"
                 + "<tr><td>年份：</td><td><input name='niandai'></td></tr>"
                 + (type == "13" || type == "19" ? "<tr><td>租金：</td><td><input name='price'>元/月" : "<tr><td>售价：</td><td><input name='price'>万元") + "</td></tr></table></div>";
-        }
-
-        private static string Radios(string name, params string[] texts)
-        {
-            return string.Concat(texts.Select((t, i) => "<input type='radio' name='" + name + "' value='" + (i + 1) + "'" + (i == 0 ? " checked" : string.Empty) + ">" + t));
-        }
-
-        private static string Numbers(string name, int first)
-        {
-            return "<select name='" + name + "'>" + string.Concat(Enumerable.Range(first, 6).Select(n => "<option value='" + n + "'>" + n + "</option>")) + "</select>";
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -120,11 +121,40 @@ namespace Sites
             return photo;
         }
 
-        protected Listing AddListing(string kind, NameValueCollection fields)
+        public Listing AddListing(string kind, NameValueCollection fields)
         {
             Listing listing = new Listing { Id = NewId(), Kind = kind, Fields = new NameValueCollection(fields), Photos = new List<Photo>() };
             Listings[listing.Id] = listing;
             return listing;
+        }
+
+        protected static string Hidden(string name, string value)
+        {
+            return "<input type='hidden' name='" + name + "' value='" + value + "'>";
+        }
+
+        /// <summary>
+        /// A select whose options' values are their texts.
+        /// </summary>
+        protected static string Select(string name, params string[] texts)
+        {
+            return "<select name='" + name + "'>" + string.Concat(texts.Select(t => "<option>" + t + "</option>")) + "</select>";
+        }
+
+        /// <summary>
+        /// Radios valued 1, 2, ..., each followed by its text; the first is checked.
+        /// </summary>
+        protected static string Radios(string name, params string[] texts)
+        {
+            return string.Concat(texts.Select((t, i) => "<input type='radio' name='" + name + "' value='" + (i + 1) + "'" + (i == 0 ? " checked" : string.Empty) + ">" + t));
+        }
+
+        /// <summary>
+        /// Checkboxes valued 1, 2, ..., each followed by its text.
+        /// </summary>
+        protected static string Boxes(string name, params string[] texts)
+        {
+            return string.Concat(texts.Select((t, i) => "<input type='checkbox' name='" + name + "' value='" + (i + 1) + "'>" + t));
         }
 
         protected static string Json(string text)

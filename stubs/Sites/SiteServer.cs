@@ -20,6 +20,7 @@ namespace Sites
             listener.Prefixes.Add("http://*:" + port + "/");
             sites.Add(new A0598Site(this));
             sites.Add(new CnHouseSite(this));
+            sites.Add(new Fc596Site(this));
         }
 
         public string User { get; private set; }
