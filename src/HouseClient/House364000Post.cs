@@ -64,6 +64,12 @@ namespace HouseClient
             return PostHelper.GetImage(imgUrl, imgUrl, null);
         }
 
+        public override void InputImageCodeCallback(string imageCode, Action<bool, string> callback)
+        {
+            InputImageCodeCallbackHandler = callback;
+            SubmitLogin(imageCode);
+        }
+
         private void SubmitLogin(string imgCode)
         {
             // An empty code leaves any checkcodestr field at its page value, which is the
@@ -269,15 +275,13 @@ namespace HouseClient
                         if (title.Contains("建筑面积"))
                         {
                             List<HtmlElement> eleList = item.GetElementsByTagName("input");
-                            // The 建筑面积 input receives UseArea and the 使用面积 input receives
-                            // BuildArea.
-                            curPage.SetFieldValue(eleList[0], CurrentHouseData.UseArea.ToString());
+                            curPage.SetFieldValue(eleList[0], CurrentHouseData.BuildArea.ToString());
                             continue;
                         }
                         if (title.Contains("使用面积"))
                         {
                             List<HtmlElement> eleList = item.GetElementsByTagName("input");
-                            curPage.SetFieldValue(eleList[0], CurrentHouseData.BuildArea.ToString());
+                            curPage.SetFieldValue(eleList[0], CurrentHouseData.UseArea.ToString());
                             continue;
                         }
                         if (title.Contains("装潢程度"))
@@ -450,9 +454,7 @@ namespace HouseClient
                         foreach (var node in webPage.GetElementsByTagName("a"))
                         {
                             string href = node.GetAttributeString("href", string.Empty);
-                            // The index must be greater than zero, so an href that starts exactly
-                            // with show.php?contentid= is skipped.
-                            if (href.IndexOf("show.php?contentid=", StringComparison.InvariantCultureIgnoreCase) > 0)
+                            if (href.IndexOf("show.php?contentid=", StringComparison.InvariantCultureIgnoreCase) >= 0)
                             {
                                 dataUrl = GetContextUrl(CurUrl, href);
                                 dataRefId = HouseHelper.Instance.GetUrlParamByName(dataUrl, "contentid");

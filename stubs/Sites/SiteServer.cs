@@ -21,6 +21,7 @@ namespace Sites
             sites.Add(new A0598Site(this));
             sites.Add(new CnHouseSite(this));
             sites.Add(new Fc596Site(this));
+            sites.Add(new House364000Site(this));
         }
 
         public string User { get; private set; }
