@@ -22,6 +22,7 @@ namespace Sites
             sites.Add(new CnHouseSite(this));
             sites.Add(new Fc596Site(this));
             sites.Add(new House364000Site(this));
+            sites.Add(new PtfdcSite(this));
         }
 
         public string User { get; private set; }
