@@ -318,7 +318,7 @@ namespace HouseClient
                         if (href.Contains("php?aid=") || href.Contains(".html"))
                         {
                             url2 = GetContextUrl(CurUrl, href);
-                            CrawlHelper.TrySubString(url2, "aid-", ".", ref message);
+                            CrawlHelper.TrySubString(url2, "aid-", ".", ref dataId2);
                             break;
                         }
                     }

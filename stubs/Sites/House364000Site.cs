@@ -95,11 +95,6 @@ namespace Sites
             }
         }
 
-        private static string Row(string label, string content)
-        {
-            return "<tr><td>" + label + "</td><td>" + content + "</td></tr>";
-        }
-
         private static string Input(string name)
         {
             return "<input name='" + name + "'>";

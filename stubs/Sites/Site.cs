@@ -128,6 +128,11 @@ namespace Sites
             return listing;
         }
 
+        protected static string Row(string label, string content)
+        {
+            return "<tr><td>" + label + "</td><td>" + content + "</td></tr>";
+        }
+
         protected static string Hidden(string name, string value)
         {
             return "<input type='hidden' name='" + name + "' value='" + value + "'>";

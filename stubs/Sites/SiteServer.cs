@@ -23,6 +23,7 @@ namespace Sites
             sites.Add(new Fc596Site(this));
             sites.Add(new House364000Site(this));
             sites.Add(new PtfdcSite(this));
+            sites.Add(new QzfcSite(this));
         }
 
         public string User { get; private set; }

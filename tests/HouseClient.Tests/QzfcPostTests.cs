@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+
+using HouseClient;
+using HousePostCommon.Model;
+using Sites;
+using Xunit;
+
+[Collection("Sites")]
+public class QzfcPostTests
+{
+    private readonly SitesFixture sites;
+    private readonly QzfcSite site;
+
+    public QzfcPostTests(SitesFixture sites)
+    {
+        this.sites = sites;
+        site = sites.Server.Site<QzfcSite>();
+    }
+
+    private QzfcPost LoggedIn()
+    {
+        QzfcPost post = new QzfcPost();
+        SitesFixture.AnswerCaptchas(post, site);
+        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
+        return post;
+    }
+
+    private HouseData Posted()
+    {
+        HouseData sale = sites.Sale();
+        sale.DataRefId = site.AddListing("chushou", new NameValueCollection { { "fmdata[subject]", sale.Title } }).Id;
+        return sale;
+    }
+
+    [Fact]
+    public void LoginRefusesAWrongCaptchaThroughTheCallbackThenLogsIn()
+    {
+        QzfcPost post = new QzfcPost();
+        List<string> answers = new List<string>();
+        post.InputImageCode += e =>
+        {
+            post.InputImageCodeCallback("0", (ok, message) => answers.Add(ok + ":" + message));
+            post.InputImageCodeCallback(site.LastCode, (ok, message) => answers.Add(ok + ":" + message));
+        };
+
+        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
+        Assert.Equal(new[] { "False:验证码错误", "True:" }, answers);
+        Assert.True(post.CheckLogin());
+    }
+
+    [Fact]
+    public void PostWithItsCaptchaStoresTheListingAndReturnsItsId()
+    {
+        HouseData sale = sites.Sale();
+        sale.AreaName = "世茂云城";
+
+        HousePostStatus status = SitesFixture.Run(LoggedIn(), HousePostAction.Post, sale).Single();
+
+        Assert.True(status.Success, status.Message);
+        Assert.Equal("http://www.qzfc.com/chushou/aid-" + status.DataRefId + ".html", status.Message);
+        Listing listing = site.Listings[status.DataRefId];
+        Assert.Equal(new[] { "501", "世茂云城", "2", "13407", "1", "3", "4", "5" },
+            new[] { "fmdata[pid]", "fmdata[lpmc]", "fmdata[ccid1]", "fmdata[dj]", "fmdata[yongtu][]", "fmdata[shi]", "fmdata[zxcd]", "fmdata[cx]" }.Select(n => listing.Fields[n]));
+        Assert.Equal(2, listing.Photos.Count);
+        Assert.Equal(listing.Photos[1].Url, listing.Fields["fmdata[thumb]"]);
+    }
+
+    [Fact]
+    public void DeleteRemovesTheListingOnce()
+    {
+        QzfcPost post = LoggedIn();
+        HouseData sale = Posted();
+
+        Assert.True(SitesFixture.Run(post, HousePostAction.Delete, sale).Single().Success);
+        Assert.False(site.Listings.ContainsKey(sale.DataRefId));
+        Assert.Equal("删除失败", SitesFixture.Run(post, HousePostAction.Delete, sale).Single().Message);
+    }
+
+    [Fact]
+    public void RefreshReportsTheSitesAnswer()
+    {
+        QzfcPost post = LoggedIn();
+        HouseData sale = Posted();
+
+        Assert.True(SitesFixture.Run(post, HousePostAction.Refresh, sale).Single().Success);
+        Assert.Equal(1, site.Listings[sale.DataRefId].Refreshed);
+        sale.DataRefId = "999";
+        Assert.Equal("请选择文档", SitesFixture.Run(post, HousePostAction.Refresh, sale).Single().Message);
+    }
+}
