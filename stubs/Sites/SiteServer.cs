@@ -24,6 +24,7 @@ namespace Sites
             sites.Add(new House364000Site(this));
             sites.Add(new PtfdcSite(this));
             sites.Add(new QzfcSite(this));
+            sites.Add(new XmFishSite(this));
         }
 
         public string User { get; private set; }

@@ -1,0 +1,67 @@
+using System.Collections.Specialized;
+using System.Linq;
+
+using HouseClient;
+using HousePostCommon.Model;
+using Sites;
+using Xunit;
+
+[Collection("Sites")]
+public class XmFishPostTests
+{
+    private readonly SitesFixture sites;
+    private readonly XmFishSite site;
+
+    public XmFishPostTests(SitesFixture sites)
+    {
+        this.sites = sites;
+        site = sites.Server.Site<XmFishSite>();
+    }
+
+    private XmFishPost LoggedIn()
+    {
+        XmFishPost post = new XmFishPost();
+        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
+        return post;
+    }
+
+    [Fact]
+    public void LoginSucceedsWithTheRightPasswordOnly()
+    {
+        Assert.True(LoggedIn().CheckLogin());
+
+        XmFishPost post = new XmFishPost();
+        Assert.Equal("手机号或密码错误", SitesFixture.Login(post, "wrong"));
+        Assert.False(post.CheckLogin());
+    }
+
+    [Fact]
+    public void PostOfARentalStoresItsAttributesAndPhotos()
+    {
+        HouseData rent = sites.Rent();
+        rent.Wymc = "湖里区";
+        rent.CommName = "五缘湾";
+
+        HousePostStatus status = SitesFixture.Run(LoggedIn(), HousePostAction.Post, rent).Single();
+
+        Assert.True(status.Success, status.Message);
+        Assert.Equal("http://e.xiaoyu.com/item/stock?id=" + status.DataRefId, status.Message);
+        Listing listing = site.Listings[status.DataRefId];
+        Assert.Equal("rent", listing.Kind);
+        Assert.Equal(new[] { "东方花园两房出租", "2", "22", "2500", "东方花园", "89", "三", "二", "5", "18", "南", "精装修", "合租", "押1付3", "限女" },
+            new[] { "title", "area_id", "location_id", "价格", "小区", "面积", "房室", "房厅", "所在楼层", "总楼层", "房间朝向", "装修", "出租方式", "付款方式", "合租要求" }
+                .Select(n => listing.Fields[n]));
+        Assert.Equal(new[] { "空调", "宽带" }, listing.Fields.GetValues("配套"));
+        Assert.Equal(2, listing.Photos.Count);
+    }
+
+    [Fact]
+    public void RefreshRepostsTheListingFromTheAgentList()
+    {
+        HouseData rent = sites.Rent();
+        rent.DataRefId = site.AddListing("rent", new NameValueCollection { { "title", rent.Title } }).Id;
+
+        Assert.Equal("刷新成功", SitesFixture.Run(LoggedIn(), HousePostAction.Refresh, rent).Single().Message);
+        Assert.Equal(1, site.Listings[rent.DataRefId].Refreshed);
+    }
+}
