@@ -7,15 +7,11 @@ using Sites;
 using Xunit;
 
 [Collection("Sites")]
-public class A0598PostTests
+public class A0598PostTests : SiteTests<A0598Post, A0598Site>
 {
-    private readonly SitesFixture sites;
-    private readonly A0598Site site;
-
     public A0598PostTests(SitesFixture sites)
+        : base(sites)
     {
-        this.sites = sites;
-        site = sites.Server.Site<A0598Site>();
     }
 
     [Fact]
@@ -31,7 +27,7 @@ public class A0598PostTests
             post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
         };
 
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
+        Assert.Null(Login(post, SitesFixture.Password));
         Assert.Equal(new[] { "验证码错误，请重新输入" }, refusals);
         Assert.True(post.CheckLogin());
     }
@@ -39,13 +35,10 @@ public class A0598PostTests
     [Fact]
     public void PostStoresTheSaleListingWithItsPhotos()
     {
-        A0598Post post = new A0598Post();
-        SitesFixture.AnswerCaptchas(post, site);
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
         HouseData sale = sites.Sale();
         sale.Wymc = "三元区";
 
-        HousePostStatus status = SitesFixture.Run(post, HousePostAction.Post, sale).Single();
+        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, sale);
 
         Assert.True(status.Success, status.Message);
         Assert.Equal("http://2s.a0598.com/view.asp?idno=" + status.DataRefId, status.Message);

@@ -6,68 +6,44 @@ using Sites;
 using Xunit;
 
 [Collection("Sites")]
-public class CnHousePostTests
+public class CnHousePostTests : SiteTests<CnHousePost, CnHouseSite>
 {
-    private readonly SitesFixture sites;
-    private readonly CnHouseSite site;
-
     public CnHousePostTests(SitesFixture sites)
+        : base(sites)
     {
-        this.sites = sites;
-        site = sites.Server.Site<CnHouseSite>();
-    }
-
-    private CnHousePost LoggedIn()
-    {
-        CnHousePost post = new CnHousePost();
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
-        return post;
     }
 
     [Fact]
     public void LoginSucceedsWithTheRightPasswordOnly()
     {
-        Assert.True(LoggedIn().CheckLogin());
-
-        CnHousePost post = new CnHousePost();
-        Assert.Equal(StringResource.LoginErrorUser, SitesFixture.Login(post, "wrong"));
-        Assert.False(post.CheckLogin());
+        AssertLoginNeedsTheRightPassword(StringResource.LoginErrorUser);
     }
 
     [Fact]
     public void PostStoresTheSaleListingWithItsPhotos()
     {
-        HousePostStatus status = SitesFixture.Run(LoggedIn(), HousePostAction.Post, sites.Sale()).Single();
+        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, sites.Sale());
 
         Assert.True(status.Success, status.Message);
         Listing listing = site.Listings[status.DataRefId];
         Assert.Equal("http://fz.cnhouse.com/sale_" + listing.Id + ".html", status.Message);
-        Assert.Equal("正祥城精装三房南北通透满五年唯一住房", listing.Fields["title"]);
-        Assert.Equal("120", listing.Fields["price"]);
-        Assert.Equal("89.5", listing.Fields["mianji"]);
-        Assert.Equal("5", listing.Fields["floor"]);
-        Assert.Equal("18", listing.Fields["floors"]);
-        Assert.Equal("1", listing.Fields["dianti"]);
-        Assert.Equal("1002", listing.Fields["eeid"]);
+        Assert.Equal(new[] { "正祥城精装三房南北通透满五年唯一住房", "120", "89.5", "5", "18", "1", "1002" },
+            new[] { "title", "price", "mianji", "floor", "floors", "dianti", "eeid" }.Select(n => listing.Fields[n]));
         Assert.Equal(new[] { "照片1", "照片2" }, listing.Photos.Select(p => p.Title));
-        Assert.True(listing.Photos[0].Main);
-        Assert.False(listing.Photos[1].Main);
+        Assert.Equal(new[] { true, false }, listing.Photos.Select(p => p.Main));
     }
 
     [Fact]
-    public void DeleteRemovesTheRentListingOnce()
+    public void DeleteRemovesTheRentListingWhoseZoneAndAreaWerePicked()
     {
         CnHousePost post = LoggedIn();
         HouseData rent = sites.Rent();
-        rent.DataRefId = SitesFixture.Run(post, HousePostAction.Post, rent).Single().DataRefId;
+        rent.DataRefId = Run(post, HousePostAction.Post, rent).DataRefId;
         Listing listing = site.Listings[rent.DataRefId];
-        Assert.Equal(new[] { "2", "2" }, new[] { listing.Fields["zone"], listing.Fields["rtype"] });
-        Assert.Equal("21", listing.Fields["area"]);
+        Assert.Equal(new[] { "2", "21", "2" }, new[] { "zone", "area", "rtype" }.Select(n => listing.Fields[n]));
         Assert.Equal(new[] { "2", "4" }, listing.Fields.GetValues("peitao[]"));
 
-        Assert.True(SitesFixture.Run(post, HousePostAction.Delete, rent).Single().Success);
-        Assert.False(site.Listings.ContainsKey(rent.DataRefId));
-        Assert.Equal("删除失败", SitesFixture.Run(post, HousePostAction.Delete, rent).Single().Message);
+        AssertDeletesOnce(post, rent);
     }
 
     [Fact]
@@ -75,9 +51,9 @@ public class CnHousePostTests
     {
         CnHousePost post = LoggedIn();
         HouseData sale = sites.Sale();
-        sale.DataRefId = SitesFixture.Run(post, HousePostAction.Post, sale).Single().DataRefId;
+        sale.DataRefId = Run(post, HousePostAction.Post, sale).DataRefId;
 
-        HousePostStatus status = SitesFixture.Run(post, HousePostAction.Refresh, sale).Single();
+        HousePostStatus status = Run(post, HousePostAction.Refresh, sale);
 
         Assert.True(status.Success);
         Assert.Equal("刷新成功", status.Message);

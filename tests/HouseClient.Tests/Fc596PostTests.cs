@@ -7,22 +7,11 @@ using Sites;
 using Xunit;
 
 [Collection("Sites")]
-public class Fc596PostTests
+public class Fc596PostTests : SiteTests<Fc596Post, Fc596Site>
 {
-    private readonly SitesFixture sites;
-    private readonly Fc596Site site;
-
     public Fc596PostTests(SitesFixture sites)
+        : base(sites)
     {
-        this.sites = sites;
-        site = sites.Server.Site<Fc596Site>();
-    }
-
-    private Fc596Post LoggedIn()
-    {
-        Fc596Post post = new Fc596Post();
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
-        return post;
     }
 
     /// <summary>
@@ -38,11 +27,7 @@ public class Fc596PostTests
     [Fact]
     public void LoginSucceedsWithTheRightPasswordOnly()
     {
-        Assert.True(LoggedIn().CheckLogin());
-
-        Fc596Post post = new Fc596Post();
-        Assert.Equal("用户名或密码错误", SitesFixture.Login(post, "wrong"));
-        Assert.False(post.CheckLogin());
+        AssertLoginNeedsTheRightPassword("用户名或密码错误");
     }
 
     [Fact]
@@ -51,7 +36,7 @@ public class Fc596PostTests
         HouseData rent = sites.Rent();
         rent.Wymc = "丰泽区";
 
-        HousePostStatus status = SitesFixture.Run(LoggedIn(), HousePostAction.Post, rent).Single();
+        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, rent);
 
         Assert.True(status.Success, status.Message);
         Listing listing = site.Listings[status.DataRefId];
@@ -66,12 +51,7 @@ public class Fc596PostTests
     [Fact]
     public void DeleteRemovesTheListingOnce()
     {
-        Fc596Post post = LoggedIn();
-        HouseData rent = Posted();
-
-        Assert.True(SitesFixture.Run(post, HousePostAction.Delete, rent).Single().Success);
-        Assert.False(site.Listings.ContainsKey(rent.DataRefId));
-        Assert.Equal("删除失败", SitesFixture.Run(post, HousePostAction.Delete, rent).Single().Message);
+        AssertDeletesOnce(LoggedIn(), Posted());
     }
 
     [Fact]
@@ -80,9 +60,9 @@ public class Fc596PostTests
         Fc596Post post = LoggedIn();
         HouseData rent = Posted();
 
-        Assert.Equal("刷新成功", SitesFixture.Run(post, HousePostAction.Refresh, rent).Single().Message);
+        Assert.Equal("刷新成功", Run(post, HousePostAction.Refresh, rent).Message);
         Assert.Equal(1, site.Listings[rent.DataRefId].Refreshed);
         rent.DataRefId = "999";
-        Assert.Equal("请选择要刷新的房源", SitesFixture.Run(post, HousePostAction.Refresh, rent).Single().Message);
+        Assert.Equal("请选择要刷新的房源", Run(post, HousePostAction.Refresh, rent).Message);
     }
 }

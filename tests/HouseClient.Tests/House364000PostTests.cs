@@ -6,23 +6,11 @@ using Sites;
 using Xunit;
 
 [Collection("Sites")]
-public class House364000PostTests
+public class House364000PostTests : SiteTests<House364000Post, House364000Site>
 {
-    private readonly SitesFixture sites;
-    private readonly House364000Site site;
-
     public House364000PostTests(SitesFixture sites)
+        : base(sites)
     {
-        this.sites = sites;
-        site = sites.Server.Site<House364000Site>();
-    }
-
-    private House364000Post LoggedIn()
-    {
-        House364000Post post = new House364000Post();
-        SitesFixture.AnswerCaptchas(post, site);
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
-        return post;
     }
 
     [Fact]
@@ -37,7 +25,7 @@ public class House364000PostTests
         HouseData sale = sites.Sale();
         sale.Wymc = "丰泽区";
 
-        HousePostStatus status = SitesFixture.Run(LoggedIn(), HousePostAction.Post, sale).Single();
+        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, sale);
 
         Assert.True(status.Success, status.Message);
         Assert.Equal("http://house.364000.com/show.php?contentid=" + status.DataRefId, status.Message);
@@ -53,10 +41,8 @@ public class House364000PostTests
     {
         House364000Post post = LoggedIn();
         HouseData sale = sites.Sale();
-        sale.DataRefId = SitesFixture.Run(post, HousePostAction.Post, sale).Single().DataRefId;
+        sale.DataRefId = Run(post, HousePostAction.Post, sale).DataRefId;
 
-        Assert.True(SitesFixture.Run(post, HousePostAction.Delete, sale).Single().Success);
-        Assert.False(site.Listings.ContainsKey(sale.DataRefId));
-        Assert.Equal("删除失败", SitesFixture.Run(post, HousePostAction.Delete, sale).Single().Message);
+        AssertDeletesOnce(post, sale);
     }
 }

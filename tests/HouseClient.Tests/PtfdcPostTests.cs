@@ -7,45 +7,28 @@ using Sites;
 using Xunit;
 
 [Collection("Sites")]
-public class PtfdcPostTests
+public class PtfdcPostTests : SiteTests<PtfdcPost, PtfdcSite>
 {
-    private readonly SitesFixture sites;
-    private readonly PtfdcSite site;
-
     public PtfdcPostTests(SitesFixture sites)
+        : base(sites)
     {
-        this.sites = sites;
-        site = sites.Server.Site<PtfdcSite>();
-    }
-
-    private PtfdcPost LoggedIn()
-    {
-        PtfdcPost post = new PtfdcPost();
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
-        return post;
     }
 
     [Fact]
     public void LoginSucceedsWithTheRightPasswordOnly()
     {
-        Assert.True(LoggedIn().CheckLogin());
-
-        PtfdcPost post = new PtfdcPost();
-        Assert.Equal("登录失败，用户名或密码错误", SitesFixture.Login(post, "wrong"));
-        Assert.False(post.CheckLogin());
+        AssertLoginNeedsTheRightPassword("登录失败，用户名或密码错误");
     }
 
     [Fact]
     public void PostOfARentalWithItsCaptchaStoresItsFieldsAndPhotos()
     {
-        PtfdcPost post = LoggedIn();
-        SitesFixture.AnswerCaptchas(post, site);
         HouseData rent = sites.Rent();
         rent.Wymc = "荔城区";
         rent.CommName = "拱辰";
         rent.RentData.Room = "次卧";
 
-        HousePostStatus status = SitesFixture.Run(post, HousePostAction.Post, rent).Single();
+        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, rent);
 
         Assert.True(status.Success, status.Message);
         Listing listing = site.Listings[status.DataRefId];
@@ -61,12 +44,9 @@ public class PtfdcPostTests
     [Fact]
     public void DeleteRemovesTheListingOnce()
     {
-        PtfdcPost post = LoggedIn();
         HouseData rent = sites.Rent();
         rent.DataRefId = site.AddListing("54", new NameValueCollection { { "info[title]", rent.Title } }).Id;
 
-        Assert.True(SitesFixture.Run(post, HousePostAction.Delete, rent).Single().Success);
-        Assert.False(site.Listings.ContainsKey(rent.DataRefId));
-        Assert.Equal("删除失败", SitesFixture.Run(post, HousePostAction.Delete, rent).Single().Message);
+        AssertDeletesOnce(LoggedIn(), rent);
     }
 }

@@ -8,23 +8,11 @@ using Sites;
 using Xunit;
 
 [Collection("Sites")]
-public class QzfcPostTests
+public class QzfcPostTests : SiteTests<QzfcPost, QzfcSite>
 {
-    private readonly SitesFixture sites;
-    private readonly QzfcSite site;
-
     public QzfcPostTests(SitesFixture sites)
+        : base(sites)
     {
-        this.sites = sites;
-        site = sites.Server.Site<QzfcSite>();
-    }
-
-    private QzfcPost LoggedIn()
-    {
-        QzfcPost post = new QzfcPost();
-        SitesFixture.AnswerCaptchas(post, site);
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
-        return post;
     }
 
     private HouseData Posted()
@@ -45,7 +33,7 @@ public class QzfcPostTests
             post.InputImageCodeCallback(site.LastCode, (ok, message) => answers.Add(ok + ":" + message));
         };
 
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
+        Assert.Null(Login(post, SitesFixture.Password));
         Assert.Equal(new[] { "False:验证码错误", "True:" }, answers);
         Assert.True(post.CheckLogin());
     }
@@ -56,7 +44,7 @@ public class QzfcPostTests
         HouseData sale = sites.Sale();
         sale.AreaName = "世茂云城";
 
-        HousePostStatus status = SitesFixture.Run(LoggedIn(), HousePostAction.Post, sale).Single();
+        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, sale);
 
         Assert.True(status.Success, status.Message);
         Assert.Equal("http://www.qzfc.com/chushou/aid-" + status.DataRefId + ".html", status.Message);
@@ -70,12 +58,7 @@ public class QzfcPostTests
     [Fact]
     public void DeleteRemovesTheListingOnce()
     {
-        QzfcPost post = LoggedIn();
-        HouseData sale = Posted();
-
-        Assert.True(SitesFixture.Run(post, HousePostAction.Delete, sale).Single().Success);
-        Assert.False(site.Listings.ContainsKey(sale.DataRefId));
-        Assert.Equal("删除失败", SitesFixture.Run(post, HousePostAction.Delete, sale).Single().Message);
+        AssertDeletesOnce(LoggedIn(), Posted());
     }
 
     [Fact]
@@ -84,9 +67,9 @@ public class QzfcPostTests
         QzfcPost post = LoggedIn();
         HouseData sale = Posted();
 
-        Assert.True(SitesFixture.Run(post, HousePostAction.Refresh, sale).Single().Success);
+        Assert.True(Run(post, HousePostAction.Refresh, sale).Success);
         Assert.Equal(1, site.Listings[sale.DataRefId].Refreshed);
         sale.DataRefId = "999";
-        Assert.Equal("请选择文档", SitesFixture.Run(post, HousePostAction.Refresh, sale).Single().Message);
+        Assert.Equal("请选择文档", Run(post, HousePostAction.Refresh, sale).Message);
     }
 }

@@ -93,38 +93,6 @@ public class SitesFixture : IDisposable
         return data;
     }
 
-    /// <summary>
-    /// Logs in as the program does; null on success, else the reported message.
-    /// </summary>
-    public static string Login(HousePostBase site, string password)
-    {
-        string result = "no answer";
-        site.LoginCompleted += (success, message) => result = success ? null : message;
-        site.Login(new SiteUser { UserName = "broker", Password = password });
-        return result;
-    }
-
-    /// <summary>
-    /// Answers each captcha the class asks for with the code of the stand-in's last picture.
-    /// </summary>
-    public static void AnswerCaptchas(HousePostBase post, Site site)
-    {
-        post.InputImageCode += e => post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
-    }
-
-    /// <summary>
-    /// Runs the action on the items as the program does and gives each item's result.
-    /// </summary>
-    public static List<HousePostStatus> Run(HousePostBase site, HousePostAction action, params HouseData[] items)
-    {
-        List<HousePostStatus> results = new List<HousePostStatus>();
-        Action<HouseData, HousePostStatus> report = (data, status) => results.Add(status);
-        site.ItemCompleted += report;
-        site.Start(action, items);
-        site.ItemCompleted -= report;
-        return results;
-    }
-
     public void Dispose()
     {
         Server.Stop();

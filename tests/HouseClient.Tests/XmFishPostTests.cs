@@ -7,32 +7,17 @@ using Sites;
 using Xunit;
 
 [Collection("Sites")]
-public class XmFishPostTests
+public class XmFishPostTests : SiteTests<XmFishPost, XmFishSite>
 {
-    private readonly SitesFixture sites;
-    private readonly XmFishSite site;
-
     public XmFishPostTests(SitesFixture sites)
+        : base(sites)
     {
-        this.sites = sites;
-        site = sites.Server.Site<XmFishSite>();
-    }
-
-    private XmFishPost LoggedIn()
-    {
-        XmFishPost post = new XmFishPost();
-        Assert.Null(SitesFixture.Login(post, SitesFixture.Password));
-        return post;
     }
 
     [Fact]
     public void LoginSucceedsWithTheRightPasswordOnly()
     {
-        Assert.True(LoggedIn().CheckLogin());
-
-        XmFishPost post = new XmFishPost();
-        Assert.Equal("手机号或密码错误", SitesFixture.Login(post, "wrong"));
-        Assert.False(post.CheckLogin());
+        AssertLoginNeedsTheRightPassword("手机号或密码错误");
     }
 
     [Fact]
@@ -42,7 +27,7 @@ public class XmFishPostTests
         rent.Wymc = "湖里区";
         rent.CommName = "五缘湾";
 
-        HousePostStatus status = SitesFixture.Run(LoggedIn(), HousePostAction.Post, rent).Single();
+        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, rent);
 
         Assert.True(status.Success, status.Message);
         Assert.Equal("http://e.xiaoyu.com/item/stock?id=" + status.DataRefId, status.Message);
@@ -61,7 +46,7 @@ public class XmFishPostTests
         HouseData rent = sites.Rent();
         rent.DataRefId = site.AddListing("rent", new NameValueCollection { { "title", rent.Title } }).Id;
 
-        Assert.Equal("刷新成功", SitesFixture.Run(LoggedIn(), HousePostAction.Refresh, rent).Single().Message);
+        Assert.Equal("刷新成功", Run(LoggedIn(), HousePostAction.Refresh, rent).Message);
         Assert.Equal(1, site.Listings[rent.DataRefId].Refreshed);
     }
 }
