@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 
 using HouseClient;
 using HousePostCommon.Model;
@@ -17,6 +19,24 @@ public class CnHousePostTests : SiteTests<CnHousePost, CnHouseSite>
     public void LoginSucceedsWithTheRightPasswordOnly()
     {
         AssertLoginNeedsTheRightPassword(StringResource.LoginErrorUser);
+    }
+
+    [Fact]
+    public void AnUnreachableSiteIsReportedNotThrown()
+    {
+        IWebProxy proxy = WebRequest.DefaultWebProxy;
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+        closed.Stop();
+        try
+        {
+            Assert.Equal("请确认网络连接是否正确，并且检查服务是否打开", Login(new CnHousePost(), SitesFixture.Password));
+        }
+        finally
+        {
+            WebRequest.DefaultWebProxy = proxy;
+        }
     }
 
     [Fact]
