@@ -57,7 +57,7 @@ namespace Openlab.Utils.Net
         /// Posts body with the content type; the reply is read in the site's encoding, an empty
         /// string when the site can't be reached.
         /// </summary>
-        public string Send(string url, string referer, Dictionary<string, string> headers, string contentType, byte[] body)
+        protected string Send(string url, string referer, Dictionary<string, string> headers, string contentType, byte[] body)
         {
             try
             {
