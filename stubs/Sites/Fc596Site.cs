@@ -73,7 +73,7 @@ namespace Sites
                     x.Write(ids.Length > 0 ? "<script>alert('刷新成功');</script>" : "<script>alert('请选择要刷新的房源');</script>");
                     break;
                 default:
-                    x.Write("<html><body><table>" + string.Concat(Listings.Values.Where(l => l.Kind == type).OrderByDescending(l => int.Parse(l.Id)).Select(l =>
+                    x.Write("<html><body><table>" + string.Concat(Newest(type).Select(l =>
                         "<tr><td>" + l.Fields["house[title]"] + "</td><td><a href='frontmgr.php?action=refresh&id=" + l.Id + "'>刷新</a> <a href='frontmgr.php?action=delete&houseid=" + l.Id + "'>删除</a></td></tr>"))
                         + "</table></body></html>");
                     break;
@@ -92,7 +92,7 @@ namespace Sites
                 return;
             }
             Listing listing = AddListing(type, x.Form);
-            listing.Photos.AddRange((x.Form.GetValues("house[imgs][]") ?? new string[0]).Select(url => Photos.Values.First(p => p.Url == url)));
+            listing.Photos.AddRange((x.Form.GetValues("house[imgs][]") ?? new string[0]).Select(PhotoAt));
             x.Write("<script>alert('发布成功');location.href='frontmgr.php?type=" + type + "';</script>");
         }
 

@@ -88,7 +88,7 @@ namespace Sites
                     x.Write(Listings.Remove(x.Query["contentid"] ?? string.Empty) ? "<script>alert(\"删除成功\");</script>" : "<script>alert(\"信息不存在\");</script>");
                     break;
                 default:
-                    x.Write("<html><body><table>" + string.Concat(Listings.Values.OrderByDescending(l => int.Parse(l.Id)).Select(l =>
+                    x.Write("<html><body><table>" + string.Concat(Newest(null).Select(l =>
                         "<tr><td><a href='show.php?contentid=" + l.Id + "'>" + l.Fields["info[title]"] + "</a></td><td><a href='manage.php?action=delete&contentid=" + l.Id + "'>删除</a></td></tr>"))
                         + "</table></body></html>");
                     break;

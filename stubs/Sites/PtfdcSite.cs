@@ -135,7 +135,7 @@ namespace Sites
                     }
                     break;
                 case "published_house":
-                    x.Write("<html><body>" + Menu + "<table>" + string.Concat(Listings.Values.Where(l => l.Kind == catid).OrderByDescending(l => int.Parse(l.Id)).Select(l =>
+                    x.Write("<html><body>" + Menu + "<table>" + string.Concat(Newest(catid).Select(l =>
                         "<tr><td>" + l.Fields["info[title]"] + "</td><td><a href=\"index.php?m=member&c=content&a=edit_house&catid=" + catid + "&id=" + l.Id + "\"><font color=\"blue\">编辑</font></a> "
                         + "<a href=\"index.php?m=member&c=content&a=delete_house&catid=" + catid + "&id=" + l.Id + "\" onclick=\"return confirm('确定要删除吗？')\">删除</a></td></tr>"))
                         + "</table></body></html>");
@@ -162,7 +162,7 @@ namespace Sites
                 return;
             }
             Listing listing = AddListing(catid, x.Form);
-            listing.Photos.AddRange((x.Form.GetValues("photos_url[]") ?? new string[0]).Select(url => Photos.Values.First(p => p.Url == url)));
+            listing.Photos.AddRange((x.Form.GetValues("photos_url[]") ?? new string[0]).Select(PhotoAt));
             x.Write("<html><body>" + Menu + "<font class='success'>房源已发布</font></body></html>");
         }
 

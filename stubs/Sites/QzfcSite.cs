@@ -93,7 +93,7 @@ namespace Sites
         {
             if (x.Form.Count == 0)
             {
-                x.Write("<html><body><table>" + string.Concat(Listings.Values.Where(l => l.Kind == kind).OrderByDescending(l => int.Parse(l.Id))
+                x.Write("<html><body><table>" + string.Concat(Newest(kind)
                     .Select(l => "<tr><td><a href='http://www.qzfc.com/" + kind + "/aid-" + l.Id + ".html'>" + l.Fields["fmdata[subject]"] + "</a></td></tr>")) + "</table></body></html>");
                 return;
             }

@@ -128,6 +128,22 @@ namespace Sites
             return listing;
         }
 
+        /// <summary>
+        /// The listings of a kind (all when kind is null), newest first.
+        /// </summary>
+        protected IEnumerable<Listing> Newest(string kind)
+        {
+            return Listings.Values.Where(l => kind == null || l.Kind == kind).OrderByDescending(l => int.Parse(l.Id));
+        }
+
+        /// <summary>
+        /// The stored photo at url.
+        /// </summary>
+        protected Photo PhotoAt(string url)
+        {
+            return Photos.Values.First(p => p.Url == url);
+        }
+
         protected static string Row(string label, string content)
         {
             return "<tr><td>" + label + "</td><td>" + content + "</td></tr>";

@@ -128,7 +128,7 @@ namespace Sites
             {
                 listing.Fields.Add(attributes[pair[0]], pair[1]);
             }
-            listing.Photos.AddRange(Enumerable.Range(1, 5).Select(i => x.Form["img" + i]).Where(url => url != null).Select(url => Photos.Values.First(p => p.Url == url)));
+            listing.Photos.AddRange(Enumerable.Range(1, 5).Select(i => x.Form["img" + i]).Where(url => url != null).Select(PhotoAt));
             x.Write("{\"result\":true,\"data\":{\"id\":\"" + listing.Id + "\"}}");
         }
 
@@ -148,7 +148,7 @@ namespace Sites
                 return;
             }
             int page = int.Parse(x.Query["page"] ?? "1");
-            List<Listing> all = Listings.Values.OrderByDescending(l => int.Parse(l.Id)).ToList();
+            List<Listing> all = Newest(null).ToList();
             x.Write("<html><body><ul>" + string.Concat(all.Skip((page - 1) * PageSize).Take(PageSize).Select(l =>
                 "<li><a href='http://www.xiaoyu.com/house/" + l.Kind + "-" + l.Id + ".html'>" + l.Fields["title"] + "</a> <a href='javascript:;' class='repost' check=\"" + Check(l) + "\">重新发布</a></li>"))
                 + "</ul><a title='首页' href=''>首页</a> [Pages:" + page + "/" + Math.Max(1, (all.Count + PageSize - 1) / PageSize) + "]</body></html>");
