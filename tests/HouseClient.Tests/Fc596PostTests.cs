@@ -1,4 +1,3 @@
-using System.Collections.Specialized;
 using System.Linq;
 
 using HouseClient;
@@ -19,9 +18,7 @@ public class Fc596PostTests : SiteTests<Fc596Post, Fc596Site>
     /// </summary>
     private HouseData Posted()
     {
-        HouseData rent = sites.Rent();
-        rent.DataRefId = site.AddListing("3", new NameValueCollection { { "house[title]", rent.Title } }).Id;
-        return rent;
+        return Stored(sites.Rent(), "3", "house[title]");
     }
 
     [Fact]

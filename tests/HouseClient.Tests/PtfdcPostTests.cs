@@ -1,4 +1,3 @@
-using System.Collections.Specialized;
 using System.Linq;
 
 using HouseClient;
@@ -44,9 +43,6 @@ public class PtfdcPostTests : SiteTests<PtfdcPost, PtfdcSite>
     [Fact]
     public void DeleteRemovesTheListingOnce()
     {
-        HouseData rent = sites.Rent();
-        rent.DataRefId = site.AddListing("54", new NameValueCollection { { "info[title]", rent.Title } }).Id;
-
-        AssertDeletesOnce(LoggedIn(), rent);
+        AssertDeletesOnce(LoggedIn(), Stored(sites.Rent(), "54", "info[title]"));
     }
 }

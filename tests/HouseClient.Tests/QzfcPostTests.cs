@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 
 using HouseClient;
@@ -17,9 +16,7 @@ public class QzfcPostTests : SiteTests<QzfcPost, QzfcSite>
 
     private HouseData Posted()
     {
-        HouseData sale = sites.Sale();
-        sale.DataRefId = site.AddListing("chushou", new NameValueCollection { { "fmdata[subject]", sale.Title } }).Id;
-        return sale;
+        return Stored(sites.Sale(), "chushou", "fmdata[subject]");
     }
 
     [Fact]

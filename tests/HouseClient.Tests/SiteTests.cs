@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 
 using HouseClient;
@@ -57,6 +58,15 @@ public abstract class SiteTests<TPost, TSite>
         post.Start(action, new[] { item });
         post.ItemCompleted -= report;
         return results.Single();
+    }
+
+    /// <summary>
+    /// The listing as the site holds it once posted: stored under kind, its title in titleField.
+    /// </summary>
+    protected HouseData Stored(HouseData data, string kind, string titleField)
+    {
+        data.DataRefId = site.AddListing(kind, new NameValueCollection { { titleField, data.Title } }).Id;
+        return data;
     }
 
     /// <summary>

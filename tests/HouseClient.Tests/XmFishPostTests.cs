@@ -1,4 +1,3 @@
-using System.Collections.Specialized;
 using System.Linq;
 
 using HouseClient;
@@ -43,8 +42,7 @@ public class XmFishPostTests : SiteTests<XmFishPost, XmFishSite>
     [Fact]
     public void RefreshRepostsTheListingFromTheAgentList()
     {
-        HouseData rent = sites.Rent();
-        rent.DataRefId = site.AddListing("rent", new NameValueCollection { { "title", rent.Title } }).Id;
+        HouseData rent = Stored(sites.Rent(), "rent", "title");
 
         Assert.Equal("刷新成功", Run(LoggedIn(), HousePostAction.Refresh, rent).Message);
         Assert.Equal(1, site.Listings[rent.DataRefId].Refreshed);
