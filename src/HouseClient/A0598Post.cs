@@ -346,6 +346,7 @@ namespace HouseClient
             Image imgObj = ImageDeal.GetImageFromFile(img.LocalImage);
             uploadFormWeb.SetValue("fullwidth", imgObj.Width.ToString());
             uploadFormWeb.SetValue("fullheight", imgObj.Height.ToString());
+            imgObj.Dispose();
 
             Dictionary<string, string> parameters = new Dictionary<string, string>(2);
             foreach (TextField field in uploadFormWeb.Fields)

@@ -78,10 +78,14 @@ namespace HouseClient
                             //在这里跳转
                             html = this.PostHelper.DownloadString(GetContextUrl(this.loginUrl, url));
 
-                            // The member page is checked in order: not yet verified first, then a
-                            // personal account without publishing rights, and only otherwise a
-                            // success.
-                            if (html.Contains("没有通过验证"))
+                            // The member page is checked in order: not reached first, then not yet
+                            // verified, then a personal account without publishing rights, and
+                            // only otherwise a success.
+                            if (string.IsNullOrEmpty(html))
+                            {
+                                LoginCallback(false, "请确认网络连接是否正确，并且检查服务是否打开");
+                            }
+                            else if (html.Contains("没有通过验证"))
                             {
                                 LoginCallback(false, "您还没有通过验证，请登录巡捕房认证信息");
                             }

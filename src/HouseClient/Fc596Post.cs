@@ -94,7 +94,7 @@ namespace HouseClient
                         }
                         else
                         {
-                            CrawlHelper.TrySubString(html, "<li>", "</li>", ref errorTag);
+                            CrawlHelper.TrySubString(errorTag, "<li>", "</li>", ref errorTag);
                         }
                         LoginCallback(false, errorTag);
                     }
@@ -300,13 +300,11 @@ namespace HouseClient
                         }
                         else if (title.Contains("基础："))
                         { 
-                            // "水" and "电" are added to the stored house data's HouseHave list
-                            // itself, not to a copy. Each time this row is seen, duplicates
-                            // accumulate, and later rows such as "配套：" see the added items.
+                            // "水" and "电" are added to a copy of the house data's HouseHave list,
+                            // so the stored data and later rows such as "配套：" stay as they were.
                             eles = ele.GetElementsByTagName("input");
-                            CurrentHouseData.RentData.HouseHave.Add("水");
-                            CurrentHouseData.RentData.HouseHave.Add("电");
-                            curPage.SelectedCheckboxByNextText(eles[0], CurrentHouseData.RentData.HouseHave);
+                            List<string> houseHave = new List<string>(CurrentHouseData.RentData.HouseHave) { "水", "电" };
+                            curPage.SelectedCheckboxByNextText(eles[0], houseHave);
                         }
                         else if (title.Contains("特色："))
                         {
@@ -392,10 +390,13 @@ namespace HouseClient
                             // The upload response is expected to be JSON with a "url" key. Each
                             // returned url becomes its own "house[imgs][]" field, so several
                             // photos post as repeated values of that name. A response that is not
-                            // a JSON object, or that lacks "url", throws here.
+                            // a JSON object, or that lacks "url", adds no photo.
                             Hashtable hs = JSON.JsonDecode(ret) as Hashtable;
-                            TextField f = new TextField("house[imgs][]", hs["url"].ToString());
-                            curPage.AddField(f);
+                            if (hs != null && hs["url"] != null)
+                            {
+                                TextField f = new TextField("house[imgs][]", hs["url"].ToString());
+                                curPage.AddField(f);
+                            }
                         }
                         i2++;
                     }

@@ -342,12 +342,10 @@ namespace HouseClient
                         if (title.Contains("基础设施"))
                         {
                             List<HtmlElement> eleList = item.GetElementsByTagName("input");
-                            // 水 and 电 are added to the listing's own HouseHave list, so the
-                            // caller's data is changed and repeated posts of the same listing add
-                            // them again.
-                            CurrentHouseData.RentData.HouseHave.Add("水");
-                            CurrentHouseData.RentData.HouseHave.Add("电");
-                            curPage.SelectedCheckboxByParentText(eleList[0], CurrentHouseData.RentData.HouseHave);
+                            // 水 and 电 are added to a copy of the listing's HouseHave list, so the
+                            // caller's data stays as it was.
+                            List<string> houseHave = new List<string>(CurrentHouseData.RentData.HouseHave) { "水", "电" };
+                            curPage.SelectedCheckboxByParentText(eleList[0], houseHave);
                             if (CurrentHouseData.SubType == HouseDataSubType.SingleStore)
                             {
                                 curPage.SelectedCheckboxByParentText(eleList[0], CurrentHouseData.OfficeData.BaseService);

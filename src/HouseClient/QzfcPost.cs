@@ -684,7 +684,7 @@ namespace HouseClient
             if (CrawlHelper.TrySubString(jsData, "js_callback(", ",'$_eZG')", ref jsonData))
             {
                 ArrayList result = JSON.JsonDecode(jsonData) as ArrayList;
-                foreach (var itv in result)
+                foreach (var itv in result ?? new ArrayList())
                 {
                     var dics = itv as Hashtable;
                     curArea = dics;
