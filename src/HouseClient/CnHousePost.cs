@@ -580,11 +580,11 @@ namespace HouseClient
 
             if (this.CurrentHouseData.DataType == HouseDataType.Sell)
             {
-                url = "http://fz.cnhouse.com/member/member.code.php?do=rmhouse&cn=sale&id=" + this.CurDataRefId; ;
+                url = "http://fz.cnhouse.com/member/member.code.php?do=refresh&cn=sale&id=" + this.CurDataRefId; ;
             }
             else
             {
-                url = "http://fz.cnhouse.com/member/member.code.php?do=rmhouse&cn=rent&id=" + this.CurDataRefId; ;
+                url = "http://fz.cnhouse.com/member/member.code.php?do=refresh&cn=rent&id=" + this.CurDataRefId; ;
             }
 
             string res = string.Empty;

@@ -593,7 +593,7 @@ namespace HouseClient
                 {
                     string msg = GetErrorMessage(htmlBody, "SubmitPost:");
                     // A captcha error either fails the pending callback so the user can retry, or
-                    // opens a new prompt; in both cases the item still moves on through PostNext.
+                    // opens a new prompt; in both cases the item waits for the new answer.
                     if (msg.Contains("验证码"))
                     {
                         if (this.InputImageCodeCallbackHandler != null)
@@ -605,6 +605,7 @@ namespace HouseClient
                         {
                             this.UserInputImageCode(new InputImageCodeArgs(this, this.ReGetImageCode(), "请输入发布验证码"));
                         }
+                        return;
                     }
                     else if (this.InputImageCodeCallbackHandler != null)
                     {
@@ -616,8 +617,8 @@ namespace HouseClient
             }
             else
             {
-                // An empty reply moves on without recording success or an error message.
-                DoNext();
+                // An empty reply is reported as a network or service problem.
+                PostNext("请确认网络连接是否正确，并且检查服务是否打开");
             }
         }
 

@@ -109,7 +109,7 @@ namespace HouseClient
                 Cookie oldCookie = PostHelper.FindCookie(loginUrl, newCookie.Name);
                 if (oldCookie == null)
                 {
-                    PostHelper.SetCookie(new Cookie(newCookie.Name, newCookie.Value, "/", ".www.csgfw.cn"));
+                    PostHelper.SetCookie(new Cookie(newCookie.Name, newCookie.Value, "/", PostHelper.BrowseModel.Response.ResponseUri.Host));
                 }
                 else
                 {

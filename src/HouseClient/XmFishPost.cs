@@ -697,10 +697,14 @@ namespace HouseClient
                 CrawlHelper.TrySubString(str, "[Pages:", "]", ref sss);
 
                 string[] sunder = sss.Split('/');
-                int iMax = int.Parse(sunder[1]);
-                if (iCrrentPage <= iMax)
+                int iMax = sunder.Length > 1 ? int.Parse(sunder[1]) : 1;
+                if (iCrrentPage < iMax)
                 {
                     RefreshHouseList(iCrrentPage + 1);
+                }
+                else
+                {
+                    PostNext("刷新失败");
                 }
             }
         }

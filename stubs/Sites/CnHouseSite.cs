@@ -75,7 +75,7 @@ namespace Sites
         }
 
         /// <summary>
-        /// Photo upload and edit, listing save and removal (refresh posts to the removal address too).
+        /// Photo upload and edit, listing save, removal and refresh.
         /// </summary>
         private void MemberAction(Exchange x)
         {
@@ -97,11 +97,19 @@ namespace Sites
             {
                 Save(x);
             }
-            else if (action == "rmhouse")
+            else if (action == "rmhouse" || action == "refresh")
             {
                 Listing listing;
-                bool removed = Listings.TryGetValue(x.Query["id"], out listing) && listing.Kind == x.Query["cn"] && Listings.Remove(listing.Id);
-                x.Write(removed ? "{\"succ\":true}" : "{\"succ\":false,\"msg\":\"信息不存在\"}");
+                bool found = Listings.TryGetValue(x.Query["id"], out listing) && listing.Kind == x.Query["cn"];
+                if (found && action == "rmhouse")
+                {
+                    Listings.Remove(listing.Id);
+                }
+                else if (found)
+                {
+                    listing.Refreshed++;
+                }
+                x.Write(found ? "{\"succ\":true}" : "{\"succ\":false,\"msg\":\"信息不存在\"}");
             }
         }
 

@@ -133,7 +133,7 @@ namespace Sites
         }
 
         /// <summary>
-        /// The broker's listings on hot.xmfish.com, and their repost.
+        /// The broker's listings on hot.xmfish.com, paged when there is more than one page, and their repost.
         /// </summary>
         private void Agent(Exchange x)
         {
@@ -149,9 +149,10 @@ namespace Sites
             }
             int page = int.Parse(x.Query["page"] ?? "1");
             List<Listing> all = Newest(null).ToList();
+            int pages = (all.Count + PageSize - 1) / PageSize;
             x.Write("<html><body><ul>" + string.Concat(all.Skip((page - 1) * PageSize).Take(PageSize).Select(l =>
                 "<li><a href='http://www.xiaoyu.com/house/" + l.Kind + "-" + l.Id + ".html'>" + l.Fields["title"] + "</a> <a href='javascript:;' class='repost' check=\"" + Check(l) + "\">重新发布</a></li>"))
-                + "</ul><a title='首页' href=''>首页</a> [Pages:" + page + "/" + Math.Max(1, (all.Count + PageSize - 1) / PageSize) + "]</body></html>");
+                + "</ul>" + (pages > 1 ? "<a title='首页' href=''>首页</a> [Pages:" + page + "/" + pages + "]" : string.Empty) + "</body></html>");
         }
 
         private string Check(Listing listing)

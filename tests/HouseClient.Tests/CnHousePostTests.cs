@@ -67,7 +67,7 @@ public class CnHousePostTests : SiteTests<CnHousePost, CnHouseSite>
     }
 
     [Fact]
-    public void RefreshReportsSuccess()
+    public void RefreshKeepsTheListingAndReportsSuccess()
     {
         CnHousePost post = LoggedIn();
         HouseData sale = sites.Sale();
@@ -77,5 +77,6 @@ public class CnHousePostTests : SiteTests<CnHousePost, CnHouseSite>
 
         Assert.True(status.Success);
         Assert.Equal("刷新成功", status.Message);
+        Assert.Equal(1, site.Listings[sale.DataRefId].Refreshed);
     }
 }

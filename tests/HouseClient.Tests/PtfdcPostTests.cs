@@ -20,15 +20,25 @@ public class PtfdcPostTests : SiteTests<PtfdcPost, PtfdcSite>
     }
 
     [Fact]
-    public void PostOfARentalWithItsCaptchaStoresItsFieldsAndPhotos()
+    public void PostOfARentalRetriesARefusedCaptchaAndStoresItsFieldsAndPhotos()
     {
         HouseData rent = sites.Rent();
         rent.Wymc = "荔城区";
         rent.CommName = "拱辰";
         rent.RentData.Room = "次卧";
+        PtfdcPost post = new PtfdcPost();
+        Assert.Null(Login(post, SitesFixture.Password));
+        string refusal = null;
+        post.InputImageCode += e =>
+        {
+            post.InputImageCodeCallback("wrong", (ok, message) => refusal = message);
+            post.ReGetImageCode();
+            post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
+        };
 
-        HousePostStatus status = Run(LoggedIn(), HousePostAction.Post, rent);
+        HousePostStatus status = Run(post, HousePostAction.Post, rent);
 
+        Assert.Equal("验证码错误", refusal);
         Assert.True(status.Success, status.Message);
         Listing listing = site.Listings[status.DataRefId];
         Assert.Equal("54", listing.Kind);

@@ -40,11 +40,15 @@ public class XmFishPostTests : SiteTests<XmFishPost, XmFishSite>
     }
 
     [Fact]
-    public void RefreshRepostsTheListingFromTheAgentList()
+    public void RefreshRepostsTheListingFromTheAgentListAndFailsForOneNotThere()
     {
+        XmFishPost post = LoggedIn();
         HouseData rent = Stored(sites.Rent(), "rent", "title");
 
-        Assert.Equal("刷新成功", Run(LoggedIn(), HousePostAction.Refresh, rent).Message);
+        Assert.Equal("刷新成功", Run(post, HousePostAction.Refresh, rent).Message);
         Assert.Equal(1, site.Listings[rent.DataRefId].Refreshed);
+
+        rent.DataRefId = "999999";
+        Assert.Equal("刷新失败", Run(post, HousePostAction.Refresh, rent).Message);
     }
 }
