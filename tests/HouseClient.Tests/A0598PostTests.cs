@@ -17,15 +17,8 @@ public class A0598PostTests : SiteTests<A0598Post, A0598Site>
     [Fact]
     public void LoginAsksForTheCaptchaAgainWhenItIsRefused()
     {
-        A0598Post post = new A0598Post();
         List<string> refusals = new List<string>();
-        post.InputImageCode += e =>
-        {
-            Assert.NotNull(e.Image);
-            post.InputImageCodeCallback("wrong", (ok, message) => refusals.Add(message));
-            post.ReGetImageCode();
-            post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
-        };
+        A0598Post post = RefusingOnce(refusals);
 
         Assert.Null(Login(post, SitesFixture.Password));
         Assert.Equal(new[] { "验证码错误，请重新输入" }, refusals);

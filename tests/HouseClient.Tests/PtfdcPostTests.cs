@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 
 using HouseClient;
@@ -26,19 +27,13 @@ public class PtfdcPostTests : SiteTests<PtfdcPost, PtfdcSite>
         rent.Wymc = "荔城区";
         rent.CommName = "拱辰";
         rent.RentData.Room = "次卧";
-        PtfdcPost post = new PtfdcPost();
+        List<string> refusals = new List<string>();
+        PtfdcPost post = RefusingOnce(refusals);
         Assert.Null(Login(post, SitesFixture.Password));
-        string refusal = null;
-        post.InputImageCode += e =>
-        {
-            post.InputImageCodeCallback("wrong", (ok, message) => refusal = message);
-            post.ReGetImageCode();
-            post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
-        };
 
         HousePostStatus status = Run(post, HousePostAction.Post, rent);
 
-        Assert.Equal("验证码错误", refusal);
+        Assert.Equal(new[] { "验证码错误" }, refusals);
         Assert.True(status.Success, status.Message);
         Listing listing = site.Listings[status.DataRefId];
         Assert.Equal("54", listing.Kind);

@@ -37,6 +37,23 @@ public abstract class SiteTests<TPost, TSite>
     }
 
     /// <summary>
+    /// A class whose every captcha is refused once, its message added to refusals, then answered
+    /// with the code of a new picture.
+    /// </summary>
+    protected TPost RefusingOnce(List<string> refusals)
+    {
+        TPost post = new TPost();
+        post.InputImageCode += e =>
+        {
+            Assert.NotNull(e.Image);
+            post.InputImageCodeCallback("wrong", (ok, message) => refusals.Add(message));
+            post.ReGetImageCode();
+            post.InputImageCodeCallback(site.LastCode, (ok, message) => Assert.True(ok, message));
+        };
+        return post;
+    }
+
+    /// <summary>
     /// Logs in; null on success, else the reported message.
     /// </summary>
     protected static string Login(HousePostBase post, string password)
