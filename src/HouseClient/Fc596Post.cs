@@ -367,7 +367,6 @@ namespace HouseClient
                         imgs = imgs.GetRange(0, 5);
                     }
 
-                    int i2 = 1;
                     string uri = GetContextUrl(CurUrl, "/swfupload.php");
                     foreach (HouseImage img in imgs)
                     {
@@ -398,7 +397,6 @@ namespace HouseClient
                                 curPage.AddField(f);
                             }
                         }
-                        i2++;
                     }
                     string postUrl = curPage.Form.GetAttributeString("action", string.Empty);
 

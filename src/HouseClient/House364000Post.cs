@@ -19,8 +19,6 @@ namespace HouseClient
         /// </summary>
         private HousePostWebPage curPage = null;
         private string loginUrl = "http://house.364000.com/member/login.php";
-        private string _imgUrl = null;
-        private string _imageMode = null;
         private string SellUrl = "http://house.364000.com/manage.php?action=add&catid=33";
 
         /// <summary>
@@ -95,7 +93,7 @@ namespace HouseClient
                     }
 
                     //调用首页以添加COOKIE
-                    string cookieBody = PostHelper.DownloadString(loginUrl);
+                    PostHelper.DownloadString(loginUrl);
                     LoginCallback(true, string.Empty);//通知登录成功
                 }
                 else
@@ -146,17 +144,13 @@ namespace HouseClient
             }
             if (string.IsNullOrEmpty(message))
             {
-                CrawlHelper.TrySubString(body, "alert(\"", "\"", ref message);
-            }
-            if (string.IsNullOrEmpty(message))
-            {
                 CrawlHelper.TrySubString(body, "'msg':'", "'", ref message);
             }
             if (string.IsNullOrEmpty(message))
             {
                 if (body.Length >= 50)
                 {
-                    if (string.IsNullOrEmpty(message)) message = StringResource.FormError;
+                    message = StringResource.FormError;
                 }
                 else
                 {

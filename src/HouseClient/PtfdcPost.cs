@@ -22,11 +22,9 @@ namespace HouseClient
 
 
         string rentUrl;
-        string sellSaveUrl;
 
         string sellUrl;
 
-        string rentSaveUrl;
         string Tag = "PtfdcPost.";
 
         public PtfdcPost()
@@ -345,11 +343,7 @@ namespace HouseClient
                     // assume the call has at least eight arguments, and fewer make the indexing
                     // throw.
                     string[] Errors = completeLoadOver.Replace("'", "").Split('^');
-                    string tip = Errors[0];
-                    string d = Errors[1];
-                    string f = Errors[2];
                     string g = Errors[3];
-                    string itemid = Errors[4];
                     string moduleid = Errors[5];
                     string catid = Errors[6];
                     string hash = Errors[7];//authkey
@@ -581,10 +575,6 @@ namespace HouseClient
                     string id = string.Empty;
                     if (!string.IsNullOrEmpty(htmlBody))
                     {
-
-                        string comAee = string.Empty;
-
-                        CrawlHelper.TrySubString(htmlBody, "<font color=\"blue\">编辑</font>", "确定要删除", ref comAee);
                         CrawlHelper.TrySubString(htmlBody, "&id=", "\"", ref id);
                     }
                     ItemPostStop(HousePostStatus.Create(true, url1, id));

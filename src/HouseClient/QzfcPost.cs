@@ -403,7 +403,6 @@ namespace HouseClient
                         }
                         else if (text.Contains("小区名称"))
                         {
-                            var inputs = tr.GetElementsByTagName("input");
                             if (curArea == null)
                             {
                                 curPage.SetValue("fmdata[lpmc]", CurrentHouseData.AreaName);

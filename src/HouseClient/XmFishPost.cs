@@ -398,26 +398,19 @@ namespace HouseClient
                     else if (title.Contains("装修："))
                     {
                         List<HtmlElement> eList = html_div.GetElementsByTagName("select");
-                        string str = CurrentHouseData.ShortGanjiFitmentType;
-                        curPage.SetSelectByText(eList[0], str, 1);
+                        curPage.SetSelectByText(eList[0], CurrentHouseData.ShortGanjiFitmentType, 1);
                         ReBindValue(eList);
                     }
                     else if (title.Contains("出租方式："))
                     {
                         List<HtmlElement> eList = html_div.GetElementsByTagName("select");
-                        string str = CurrentHouseData.RentData.RentTypeString;
-                        {
-                            curPage.SetSelectByText(eList[0], str, 1);
-                        }
+                        curPage.SetSelectByText(eList[0], CurrentHouseData.RentData.RentTypeString, 1);
                         ReBindValue(eList);
                     }
                     else if (title.Contains("付款方式："))
                     {
                         List<HtmlElement> eList = html_div.GetElementsByTagName("select");
-                        string str = CurrentHouseData.RentData.Payment.To58String();
-                        {
-                            curPage.SetSelectByText(eList[0], str, -1);
-                        }
+                        curPage.SetSelectByText(eList[0], CurrentHouseData.RentData.Payment.To58String(), -1);
                         ReBindValue(eList);
                     }
                     else if (title.Contains("合租要求："))
@@ -453,9 +446,7 @@ namespace HouseClient
                     }
                 }
 
-                {
-                    curPage.SetValue("desc_html", CurrentHouseData.Content);
-                }
+                curPage.SetValue("desc_html", CurrentHouseData.Content);
 
                 string saveUrl = "/item/edit";
                 saveUrl = GetContextUrl(CurUrl, saveUrl);
@@ -578,15 +569,13 @@ namespace HouseClient
                 string msg = UploadImage(image, postFields, null, postUrl,
                     "http://e.xiaoyu.com/js/photo/imageUploader.swf", "picdata", "application/octet-stream");
 
-                {
-                    //{"result":true,"photo":"\/upload\/item\/2014-03\/19196570906176296.jpg","msg":""}
+                //{"result":true,"photo":"\/upload\/item\/2014-03\/19196570906176296.jpg","msg":""}
 
-                    string img = null;
-                    if (CrawlHelper.TrySubString(msg, "\"photo\":\"", "\"", ref img))
-                    {
-                        img = img.Replace("\\", "");
-                        curPage.SetValue("img" + index, img);
-                    }
+                string img = null;
+                if (CrawlHelper.TrySubString(msg, "\"photo\":\"", "\"", ref img))
+                {
+                    img = img.Replace("\\", "");
+                    curPage.SetValue("img" + index, img);
                 }
                 index++;
             }
