@@ -379,7 +379,7 @@ namespace HouseClient
         {
             get
             {
-                if ((int)CurrentHouseData.SubType < 2)
+                if (CurrentHouseData.SubType < HouseDataSubType.Office)
                 {
                     if (CurrentHouseData.DataType == HouseDataType.Sell)
                     {

@@ -329,7 +329,7 @@ namespace HouseClient
                             HousePostWebPage reqPage = new HousePostWebPage();
                             reqPage.SetValue("title", img.Title);
 
-                            this.PostHelper.PostForm("http://fz.cnhouse.com/member/member.code.php?do=imgs_edit&cn=" + type + "&id=" + file_id, this.CurUrl, reqPage, null, ref html); ;
+                            this.PostHelper.PostForm("http://fz.cnhouse.com/member/member.code.php?do=imgs_edit&cn=" + type + "&id=" + file_id, this.CurUrl, reqPage, null, ref html);
                             // Only the first image is marked as the main picture. The counter
                             // still advances when an upload returns nothing, so if the first
                             // upload is empty no image is marked.
@@ -532,11 +532,11 @@ namespace HouseClient
 
                 if (this.CurrentHouseData.DataType == HouseDataType.Sell)
                 {
-                    url = "http://fz.cnhouse.com/member/member.code.php?do=rmhouse&cn=sale&id=" + this.CurDataRefId; ;
+                    url = "http://fz.cnhouse.com/member/member.code.php?do=rmhouse&cn=sale&id=" + this.CurDataRefId;
                 }
                 else
                 {
-                    url = "http://fz.cnhouse.com/member/member.code.php?do=rmhouse&cn=rent&id=" + this.CurDataRefId; ;
+                    url = "http://fz.cnhouse.com/member/member.code.php?do=rmhouse&cn=rent&id=" + this.CurDataRefId;
                 }
 
                 string res = string.Empty;
@@ -580,11 +580,11 @@ namespace HouseClient
 
             if (this.CurrentHouseData.DataType == HouseDataType.Sell)
             {
-                url = "http://fz.cnhouse.com/member/member.code.php?do=refresh&cn=sale&id=" + this.CurDataRefId; ;
+                url = "http://fz.cnhouse.com/member/member.code.php?do=refresh&cn=sale&id=" + this.CurDataRefId;
             }
             else
             {
-                url = "http://fz.cnhouse.com/member/member.code.php?do=refresh&cn=rent&id=" + this.CurDataRefId; ;
+                url = "http://fz.cnhouse.com/member/member.code.php?do=refresh&cn=rent&id=" + this.CurDataRefId;
             }
 
             string res = string.Empty;

@@ -570,7 +570,7 @@ namespace HouseClient
                 {
                     Thread.Sleep(200);
                     string url1 = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.Sell ? "http://www.ptfdc.com/index.php?m=member&c=content&a=published_house&catid=117&siteid=1" : "http://www.ptfdc.com/index.php?m=member&c=content&a=published_house&catid=54&siteid=1");
-                    htmlBody = PostHelper.DownloadString((url1), postUrl);
+                    htmlBody = PostHelper.DownloadString(url1, postUrl);
 
                     string id = string.Empty;
                     if (!string.IsNullOrEmpty(htmlBody))

@@ -231,7 +231,7 @@ namespace HouseClient
             if (string.IsNullOrEmpty(message))
             {
                 HtmlDocument doc = HtmlDocument.Create(body);
-                List<Openlab.Utils.Html.HtmlElement> divs = doc.GetElementsByTagName("div");
+                List<HtmlElement> divs = doc.GetElementsByTagName("div");
                 foreach (var div in divs)
                 {
                     if (div.CssClass == "message" || CrawlHelper.ContainsString(div.CssClass, "tipm_botmsg"))
@@ -644,7 +644,7 @@ namespace HouseClient
         /// none matches, it returns the first checkbox's value. With no checkboxes the result is
         /// null.
         /// </summary>
-        private string SelectCheckBox(List<Openlab.Utils.Html.HtmlElement> list, string text)
+        private string SelectCheckBox(List<HtmlElement> list, string text)
         {
             string result1 = null;
             string result2 = null;

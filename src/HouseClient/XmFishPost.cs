@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using HouseClient;
 using Openlab.Utils.Html;
 using Openlab.Utils;
 using System.IO;
@@ -40,7 +39,7 @@ namespace HouseClient
                 curPage.SetValue("password", CurrentSiteUser.Password);
 
                 string action = curPage.Form.GetAttributeString("action", string.Empty);
-                action = HousePostBase.GetContextUrl(loginUrl, action);
+                action = GetContextUrl(loginUrl, action);
                 PostHelper.PostForm(action, loginUrl, curPage, null, ref body);
 
                 if (body.Contains("登录成功") || body.Contains("跳转中请稍候"))
@@ -668,7 +667,7 @@ namespace HouseClient
                     CrawlHelper.TrySubString(str, "\"e\":", ",", ref result);
                     if (result.Contains("true"))
                     {
-                        ItemPostStop(HouseClient.HousePostStatus.Create(true, "刷新成功", string.Empty));
+                        ItemPostStop(HousePostStatus.Create(true, "刷新成功", string.Empty));
                     }
                     else
                     {
