@@ -399,7 +399,7 @@ namespace HouseClient
                 }
                 else
                 {
-                    if (CurrentHouseData.SubType == HouseDataSubType.SELL || CurrentHouseData.SubType == HouseDataSubType.Rent)
+                    if (CurrentHouseData.SubType == HouseDataSubType.Shop)
                     {
                         if (CurrentHouseData.DataType == HouseDataType.Sell)
                         {

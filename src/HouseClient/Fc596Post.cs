@@ -207,9 +207,9 @@ namespace HouseClient
                         else if (title.Contains("产权："))
                         {
                             eles = ele.GetElementsByTagName("select");
-                           // Payment method is "按揭" only when the Mortgagaged flag is set; any
+                           // Payment method is "按揭" only when the Mortgaged flag is set; any
                            // other value gives "一次性".
-                           string chouse= (CurrentHouseData.HouseExtType & HouseExtType.Mortgagaged) == HouseExtType.Mortgagaged ? "按揭" : "一次性";
+                           string chouse= (CurrentHouseData.HouseExtType & HouseExtType.Mortgaged) == HouseExtType.Mortgaged ? "按揭" : "一次性";
 
                             curPage.SetSelectByText(eles[0], "商品房", -1);
                              curPage.SetSelectByText(eles[1], chouse, 0);
@@ -412,7 +412,7 @@ namespace HouseClient
                     {
                         curPage.SetSelectByText(field.Ele, "商品房", -1);
 
-                      string  chouse= (CurrentHouseData.HouseExtType & HouseExtType.Mortgagaged) == HouseExtType.Mortgagaged ? "按揭" : "一次性";
+                      string  chouse= (CurrentHouseData.HouseExtType & HouseExtType.Mortgaged) == HouseExtType.Mortgaged ? "按揭" : "一次性";
 
                         TextField field2 = curPage.GetFieldByName("house[certificates]"); 
                         curPage.SetSelectByText(field2.Ele, chouse, 0);

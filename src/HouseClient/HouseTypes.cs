@@ -27,10 +27,7 @@ namespace HouseClient
         普通住宅 = Apartment,
         别墅 = Villa,
         写字楼 = Office,
-        SingleStore = Shop,
-        // the names A0598Post gives the shop sub-type
-        SELL = Shop,
-        Rent = Shop
+        SingleStore = Shop
     }
 
     [Flags]
@@ -40,7 +37,7 @@ namespace HouseClient
         /// <summary>
         /// 按揭
         /// </summary>
-        Mortgagaged = 1
+        Mortgaged = 1
     }
 
     /// <summary>
