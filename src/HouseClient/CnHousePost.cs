@@ -295,9 +295,9 @@ namespace HouseClient
                 // The "cn" parameter of the form URL (sale or rent) names the table that uploads
                 // and image edits are filed under.
                 string type = HouseHelper.Instance.GetUrlParamByName(this.CurUrl, "cn");
-                string Turi = GetContextUrl(this.CurUrl, "/library/swfupload/upload.php?tab=" + type + "&tabid=");
+                string uploadUrl = GetContextUrl(this.CurUrl, "/library/swfupload/upload.php?tab=" + type + "&tabid=");
 
-                int ii = 0;
+                int imageIndex = 0;
                 foreach (HouseImage img in imgList)
                 {
                     try
@@ -306,13 +306,13 @@ namespace HouseClient
                         form["Filename"] = Path.GetFileName(img.LocalImage);
                         form["Upload"] = "Submit Query";
 
-                        string result1 = UploadImage(img, form, null, Turi, this.CurUrl, "Filedata", "application/octet-stream");
-                        if (!string.IsNullOrEmpty(result1))
+                        string reply = UploadImage(img, form, null, uploadUrl, this.CurUrl, "Filedata", "application/octet-stream");
+                        if (!string.IsNullOrEmpty(reply))
                         {
                             // The upload reply is cut after its first colon before the rest is
                             // decoded as JSON. A reply with no colon gives IndexOf -1, so the
                             // whole text is kept.
-                            string result = result1.Substring(result1.IndexOf(":") + 1);
+                            string result = reply.Substring(reply.IndexOf(":") + 1);
 
                             Hashtable obj = JSON.JsonDecode(result) as Hashtable;
 
@@ -333,7 +333,7 @@ namespace HouseClient
                             // Only the first image is marked as the main picture. The counter
                             // still advances when an upload returns nothing, so if the first
                             // upload is empty no image is marked.
-                            if (ii == 0)
+                            if (imageIndex == 0)
                             {
                                 HousePostWebPage mainPage = new HousePostWebPage();
                                 mainPage.SetValue("ismain", "1");
@@ -341,7 +341,7 @@ namespace HouseClient
                                 this.PostHelper.PostForm("http://fz.cnhouse.com/member/member.code.php?do=imgs_edit&cn=" + type + "&id=" + file_id, this.CurUrl, mainPage, null, ref html);
                             }
                         }
-                        ii++;
+                        imageIndex++;
                     }
                     catch (Exception ex)
                     {
@@ -375,18 +375,18 @@ namespace HouseClient
                     {
                         // On failure the "note" text is preferred, with "msg" as the fallback;
                         // both may be missing, and then PostNext gets null.
-                        string r = null;
+                        string message = null;
                         if (obj != null && obj.ContainsKey("note"))
                         {
-                            r = obj["note"].ToString();
+                            message = obj["note"].ToString();
                         }
 
-                        if (string.IsNullOrEmpty(r) && obj != null && obj["msg"] != null)
+                        if (string.IsNullOrEmpty(message) && obj != null && obj["msg"] != null)
                         {
-                            r = obj["msg"].ToString();
+                            message = obj["msg"].ToString();
                         }
 
-                        this.PostNext(r);
+                        this.PostNext(message);
                     }
                 }
                 else
@@ -456,9 +456,9 @@ namespace HouseClient
             this.areaId = string.Empty;
             // The estate name goes into the query string as it is. Replies of 10 characters or
             // fewer are taken as no results.
-            string Turi = "http://fz.cnhouse.com/ajax.php?do=opt&re=json&kf=id&l=10&cn=estate&kw=" + CurrentHouseData.AreaName;
+            string url = "http://fz.cnhouse.com/ajax.php?do=opt&re=json&kf=id&l=10&cn=estate&kw=" + CurrentHouseData.AreaName;
 
-            string html = this.PostHelper.DownloadString(Turi);
+            string html = this.PostHelper.DownloadString(url);
 
             bool have = false;
             curPage.SetValue("eename", CurrentHouseData.AreaName);
@@ -469,13 +469,13 @@ namespace HouseClient
                 {
                     foreach (object item in list)
                     {
-                        Hashtable quotes = item as Hashtable;
-                        if (quotes != null)
+                        Hashtable estate = item as Hashtable;
+                        if (estate != null)
                         {
                             //存在
-                            if (CrawlHelper.EqualsString(quotes["name"].ToString(), this.CurrentHouseData.AreaName))
+                            if (CrawlHelper.EqualsString(estate["name"].ToString(), this.CurrentHouseData.AreaName))
                             {
-                                this.areaId = quotes["id"].ToString();
+                                this.areaId = estate["id"].ToString();
                                 curPage.SetValue("eeid", this.areaId);
 
                                 have = true;
@@ -489,30 +489,30 @@ namespace HouseClient
             {
                 // When no estate matches, the page's zone and area fields are replaced by ones
                 // built from the site's option lists, picking the zone first and the area second.
-                Turi = GetContextUrl(this.CurUrl, "ajax.php?do=opt&&cn=zones&cityid=1");
+                url = GetContextUrl(this.CurUrl, "ajax.php?do=opt&&cn=zones&cityid=1");
 
-                html = this.PostHelper.DownloadString(Turi);
+                html = this.PostHelper.DownloadString(url);
                 // The endpoint returns bare option tags, so they are wrapped in a named select
                 // before being parsed into a field.
                 html = "<select name='zone'>" + html + "</select>";
-                HtmlDocument quoteDocument = HtmlDocument.Create(html);
+                HtmlDocument optionsDocument = HtmlDocument.Create(html);
 
                 this.curPage.Remove("zone");
                 this.curPage.Remove("area");
 
-                TextField field1 = TextField.Create(quoteDocument.GetElementsByTagName("select")[0]);
+                TextField field1 = TextField.Create(optionsDocument.GetElementsByTagName("select")[0]);
                 this.curPage.AddField(field1);
                 this.curPage.SetSelectByText(field1.Ele, this.CurrentHouseData.Wymc, 1);
 
                 // The area options depend on the zone just selected, so this request has to come
                 // after the zone is set.
-                Turi = GetContextUrl(this.CurUrl, "ajax.php?do=opt&&cn=areas&zoneid=" + field1.FieldValue);
+                url = GetContextUrl(this.CurUrl, "ajax.php?do=opt&&cn=areas&zoneid=" + field1.FieldValue);
 
-                html = this.PostHelper.DownloadString(Turi);
+                html = this.PostHelper.DownloadString(url);
                 html = "<select name='area'>" + html + "</select>";
-                quoteDocument = HtmlDocument.Create(html);
+                optionsDocument = HtmlDocument.Create(html);
 
-                TextField field2 = TextField.Create(quoteDocument.GetElementsByTagName("select")[0]);
+                TextField field2 = TextField.Create(optionsDocument.GetElementsByTagName("select")[0]);
                 this.curPage.AddField(field2);
                 this.curPage.SetSelectByText(field2.Ele, this.CurrentHouseData.CommName, 1);
                 this.curPage.SetValue("addres", this.CurrentHouseData.Address);

@@ -273,8 +273,8 @@ namespace HouseClient
                                 // 120 and area 100 give 12000 per unit. A zero area gives infinity
                                 // or NaN rather than an exception for doubles, so the catch only
                                 // guards other failures.
-                                double fd = CurrentHouseData.Price * 10000 / CurrentHouseData.BuildArea;
-                                curPage.SetFieldValue(inputs[1], Math.Floor(fd).ToString());
+                                double unitPrice = CurrentHouseData.Price * 10000 / CurrentHouseData.BuildArea;
+                                curPage.SetFieldValue(inputs[1], Math.Floor(unitPrice).ToString());
                             }
                             catch { }
                         }
@@ -335,48 +335,48 @@ namespace HouseClient
                     //图片
                     List<HouseImage> imgs = CurrentHouseData.AllImages;
 
-                    string completeLoadOver = string.Empty;
-                    CrawlHelper.TrySubString(body, "flashupload(", ")\"", ref completeLoadOver);
-                    completeLoadOver = completeLoadOver.Replace(" ", "").Replace(",'", "^").Replace("',", "^");
+                    string uploadCall = string.Empty;
+                    CrawlHelper.TrySubString(body, "flashupload(", ")\"", ref uploadCall);
+                    uploadCall = uploadCall.Replace(" ", "").Replace(",'", "^").Replace("',", "^");
                     // The flashupload argument list is reduced to '^'-separated tokens by removing
                     // spaces and turning quote-comma pairs into '^'; the fixed indices below
                     // assume the call has at least eight arguments, and fewer make the indexing
                     // throw.
-                    string[] Errors = completeLoadOver.Replace("'", "").Split('^');
-                    string g = Errors[3];
-                    string moduleid = Errors[5];
-                    string catid = Errors[6];
-                    string hash = Errors[7];//authkey
+                    string[] uploadArgs = uploadCall.Replace("'", "").Split('^');
+                    string args = uploadArgs[3];
+                    string moduleid = uploadArgs[5];
+                    string catid = uploadArgs[6];
+                    string hash = uploadArgs[7];//authkey
 
 
                     string contextUrl = GetContextUrl(this.CurUrl,
                         "index.php?m=attachment&c=attachments&a=swfupload&args="
-                            + g + "&module=" + moduleid + "&catid=" + catid + "&authkey=" + hash);
+                            + args + "&module=" + moduleid + "&catid=" + catid + "&authkey=" + hash);
 
-                    string re3 = PostHelper.DownloadString(contextUrl);
+                    string swfuploadPage = PostHelper.DownloadString(contextUrl);
 
                     string jsonString = string.Empty;
 
 
-                    CrawlHelper.TrySubString(re3, "post_params:", "},", ref jsonString);
+                    CrawlHelper.TrySubString(swfuploadPage, "post_params:", "},", ref jsonString);
 
                     // The slice ends before the closing brace of post_params, so one is appended
-                    // to make the JSON an object again; a failed decode leaves ht_ null and photo
+                    // to make the JSON an object again; a failed decode leaves postParams null and photo
                     // upload is skipped entirely.
-                    Hashtable ht_ = (Hashtable)JSON.JsonDecode(jsonString + "}");
-                    if (ht_ != null)
+                    Hashtable postParams = (Hashtable)JSON.JsonDecode(jsonString + "}");
+                    if (postParams != null)
                     {
 
-                        Dictionary<string, string> h2 = new Dictionary<string, string>();
+                        Dictionary<string, string> headers = new Dictionary<string, string>();
                         // The upload endpoint is fed as if from the Flash uploader, so the request
                         // carries that agent string.
-                        h2["User-Agent"] = "Shockwave Flash";
+                        headers["User-Agent"] = "Shockwave Flash";
 
                         Dictionary<string, string> param = new Dictionary<string, string>();
-                        foreach (var s in ht_.Keys)
+                        foreach (var key in postParams.Keys)
                         {
-                            string k = s.ToString();
-                            param.Add(k, ht_[k].ToString());
+                            string name = key.ToString();
+                            param.Add(name, postParams[name].ToString());
                         }
                         // Key set is built once and Filename is overwritten per image, so every
                         // upload reuses the same post_params values.
@@ -385,26 +385,26 @@ namespace HouseClient
                         foreach (var img in imgs)
                         {
                             param["Filename"] = Path.GetFileName(img.LocalImage);
-                            string s = UploadImage(img,
+                            string reply = UploadImage(img,
                                        param,
-                                       h2,
+                                       headers,
                                        contextUrl,
                                        this.CurUrl,
                                        "Filedata",
                                        "application/octet-stream");
-                            if (!string.IsNullOrEmpty(s))
+                            if (!string.IsNullOrEmpty(reply))
                             {
                                 // The upload reply is read as a comma-separated list after
                                 // stripping quotes and CRLF; index 1 becomes the photo URL and
                                 // index 3 its alt text, so a reply with fewer than four parts
                                 // throws.
-                                string ss = s.Replace("\"", "").Replace("\r\n", string.Empty);
-                                string[] suss = ss.Split(',');
+                                string text = reply.Replace("\"", "").Replace("\r\n", string.Empty);
+                                string[] parts = text.Split(',');
                                 // Repeated "[]" field names let each uploaded photo add another
                                 // entry rather than replace the previous one.
-                                TextField tf = new TextField("photos_url[]", suss[1]);
+                                TextField tf = new TextField("photos_url[]", parts[1]);
                                 curPage.AddField(tf);
-                                TextField tfalt = new TextField("photos_alt[]", suss[3]);
+                                TextField tfalt = new TextField("photos_alt[]", parts[3]);
                                 curPage.AddField(tfalt);
                             }
                         }
@@ -569,15 +569,15 @@ namespace HouseClient
                 if (htmlBody.Contains("已发布"))
                 {
                     Thread.Sleep(200);
-                    string url1 = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.Sell ? "http://www.ptfdc.com/index.php?m=member&c=content&a=published_house&catid=117&siteid=1" : "http://www.ptfdc.com/index.php?m=member&c=content&a=published_house&catid=54&siteid=1");
-                    htmlBody = PostHelper.DownloadString(url1, postUrl);
+                    string publishedUrl = GetContextUrl(CurUrl, CurrentHouseData.DataType == HouseDataType.Sell ? "http://www.ptfdc.com/index.php?m=member&c=content&a=published_house&catid=117&siteid=1" : "http://www.ptfdc.com/index.php?m=member&c=content&a=published_house&catid=54&siteid=1");
+                    htmlBody = PostHelper.DownloadString(publishedUrl, postUrl);
 
                     string id = string.Empty;
                     if (!string.IsNullOrEmpty(htmlBody))
                     {
                         CrawlHelper.TrySubString(htmlBody, "&id=", "\"", ref id);
                     }
-                    ItemPostStop(HousePostStatus.Create(true, url1, id));
+                    ItemPostStop(HousePostStatus.Create(true, publishedUrl, id));
                 }
                 else
                 {

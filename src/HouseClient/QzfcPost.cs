@@ -307,8 +307,8 @@ namespace HouseClient
                     var listUrl = "http://www.qzfc.com/adminm.php"+type;
                     html = PostHelper.DownloadString(listUrl);
                     HtmlDocument document = HtmlDocument.Create(html);
-                    string url2 = null;
-                    string dataId2 = null;
+                    string dataUrl = null;
+                    string dataId = null;
                     // Only the first link that looks like a listing ("php?aid=" or ".html") on the
                     // valid-listings page is taken, on the assumption that the newest listing
                     // comes first.
@@ -317,13 +317,13 @@ namespace HouseClient
                         var href = a.GetAttributeString("href", string.Empty);
                         if (href.Contains("php?aid=") || href.Contains(".html"))
                         {
-                            url2 = GetContextUrl(CurUrl, href);
-                            CrawlHelper.TrySubString(url2, "aid-", ".", ref dataId2);
+                            dataUrl = GetContextUrl(CurUrl, href);
+                            CrawlHelper.TrySubString(dataUrl, "aid-", ".", ref dataId);
                             break;
                         }
                     }
 
-                    ItemPostStop(HousePostStatus.Create(true, url2, dataId2));
+                    ItemPostStop(HousePostStatus.Create(true, dataUrl, dataId));
                 }
                 else
                 {
@@ -646,28 +646,28 @@ namespace HouseClient
         /// </summary>
         private string SelectCheckBox(List<HtmlElement> list, string text)
         {
-            string result1 = null;
-            string result2 = null;
+            string firstValue = null;
+            string matchedValue = null;
             foreach (var item in list)
             {
                 if (item.GetAttributeString("type", string.Empty).ToLower() == "checkbox")
                 {
-                    if (string.IsNullOrEmpty(result1))
+                    if (string.IsNullOrEmpty(firstValue))
                     {
-                        result1 = item.GetAttributeString("value", string.Empty);
+                        firstValue = item.GetAttributeString("value", string.Empty);
                     }
                     if (CrawlHelper.ContainsString(curPage.GetValidNextNode(item).NodeText, text))
                     {
-                        result2 = item.GetAttributeString("value", string.Empty);
+                        matchedValue = item.GetAttributeString("value", string.Empty);
                         break;
                     }
                 }
             }
-            if (string.IsNullOrEmpty(result2))
+            if (string.IsNullOrEmpty(matchedValue))
             {
-                result2 = result1;
+                matchedValue = firstValue;
             }
-            return result2;
+            return matchedValue;
         }
 
         /// <summary>
@@ -683,18 +683,18 @@ namespace HouseClient
             if (CrawlHelper.TrySubString(jsData, "js_callback(", ",'$_eZG')", ref jsonData))
             {
                 ArrayList result = JSON.JsonDecode(jsonData) as ArrayList;
-                foreach (var itv in result ?? new ArrayList())
+                foreach (var item in result ?? new ArrayList())
                 {
-                    var dics = itv as Hashtable;
-                    curArea = dics;
+                    var estate = item as Hashtable;
+                    curArea = estate;
                     // These hidden fields tie the listing to the matched estate, and they are set
                     // before the row loop reads curArea.
-                    curPage.SetValue("fmdata[pid]", dics["aid"].ToString());
-                    curPage.SetValue("fmdata[lpmc]", dics["subject"].ToString());
-                    curPage.SetValue("fmdata[ccid1]", dics["ccid1"].ToString());
-                    curPage.SetValue("fmdata[ccid2]", dics["ccid2"].ToString());
-                    curPage.SetValue("fmdata[address]", dics["address"].ToString());
-                    curPage.SetValue("fmdata[dt]", dics["dt"].ToString());
+                    curPage.SetValue("fmdata[pid]", estate["aid"].ToString());
+                    curPage.SetValue("fmdata[lpmc]", estate["subject"].ToString());
+                    curPage.SetValue("fmdata[ccid1]", estate["ccid1"].ToString());
+                    curPage.SetValue("fmdata[ccid2]", estate["ccid2"].ToString());
+                    curPage.SetValue("fmdata[address]", estate["address"].ToString());
+                    curPage.SetValue("fmdata[dt]", estate["dt"].ToString());
                     break;
                 }
             }
