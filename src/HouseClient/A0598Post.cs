@@ -188,7 +188,7 @@ namespace HouseClient
                         if (getForm)
                         {
                             HtmlDocument doc = HtmlDocument.Create(html);
-                            string curType = GetCurType;
+                            string curType = CurType;
                             HtmlElement divInfo = doc.GetElementById("info" + curType);
                             if (divInfo != null)
                             {
@@ -223,20 +223,20 @@ namespace HouseClient
                                 else if (childInnerText.Contains("装修程度："))
                                 {
                                     List<HtmlElement> inputs = child.GetElementsByTagName("input");
-                                    string FitmentType = CurrentHouseData.ShortGanjiFitmentType;
-                                    switch (FitmentType)
+                                    string fitmentType = CurrentHouseData.ShortGanjiFitmentType;
+                                    switch (fitmentType)
                                     {
                                         case "简":
                                         case "中":
-                                            FitmentType = "一";
+                                            fitmentType = "一";
                                             break;
                                         case "豪":
-                                            FitmentType = "精";
+                                            fitmentType = "精";
                                             break;
                                         default:
                                             break;
                                     }
-                                    curPage.SelectRadioByNextText(inputs[0], FitmentType, 0);
+                                    curPage.SelectRadioByNextText(inputs[0], fitmentType, 0);
                                 }
                                 else if (childInnerText.Contains("物业类型："))
                                 {
@@ -375,7 +375,7 @@ namespace HouseClient
             }
         }
 
-        private string GetCurType
+        private string CurType
         {
             get
             {

@@ -26,22 +26,22 @@ namespace HouseClient
 
         private void GetCookie()
         {
-            CookieCollection cookie = PostHelper.GetCookiesFromReponseHeadEx(PostHelper.BrowseModel.Response.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host);
-            foreach (Cookie cook in cookie)
+            CookieCollection newCookies = PostHelper.GetCookiesFromReponseHeadEx(PostHelper.BrowseModel.Response.Headers["Set-Cookie"], PostHelper.BrowseModel.Response.ResponseUri.Host);
+            foreach (Cookie newCookie in newCookies)
             {
-                Cookie ck = PostHelper.FindCookie("http://www.596fc.com/", cook.Name);
-                if (CrawlHelper.ContainsString(cook.Name, "h_auth"))
+                Cookie oldCookie = PostHelper.FindCookie("http://www.596fc.com/", newCookie.Name);
+                if (CrawlHelper.ContainsString(newCookie.Name, "h_auth"))
                 {
-                    _h_auth = cook.Value;
+                    _h_auth = newCookie.Value;
                 }
 
-                if (ck == null)
+                if (oldCookie == null)
                 {
-                    PostHelper.SetCookie(new Cookie(cook.Name, cook.Value, "/", ".www.596fc.com"));
+                    PostHelper.SetCookie(new Cookie(newCookie.Name, newCookie.Value, "/", ".www.596fc.com"));
                 }
                 else
                 {
-                    ck.Value = cook.Value;
+                    oldCookie.Value = newCookie.Value;
                 }
             }
         }
@@ -209,10 +209,10 @@ namespace HouseClient
                             eles = ele.GetElementsByTagName("select");
                            // Payment method is "按揭" only when the Mortgaged flag is set; any
                            // other value gives "一次性".
-                           string chouse= (CurrentHouseData.HouseExtType & HouseExtType.Mortgaged) == HouseExtType.Mortgaged ? "按揭" : "一次性";
+                           string payment= (CurrentHouseData.HouseExtType & HouseExtType.Mortgaged) == HouseExtType.Mortgaged ? "按揭" : "一次性";
 
                             curPage.SetSelectByText(eles[0], "商品房", -1);
-                             curPage.SetSelectByText(eles[1], chouse, 0);
+                             curPage.SetSelectByText(eles[1], payment, 0);
 
                              eles = ele.GetElementsByTagName("input");
 
@@ -238,9 +238,9 @@ namespace HouseClient
                         {
                             eles = ele.GetElementsByTagName("select");
                            
-                            string chouse =  CurrentHouseData.SubTypeName;
+                            string subTypeName =  CurrentHouseData.SubTypeName;
 
-                            curPage.SetSelectByText(eles[0], chouse, -1); 
+                            curPage.SetSelectByText(eles[0], subTypeName, -1); 
                             // The number of selects in the "类型：" row depends on the form variant.
                             // With more than three, the second is the building structure;
                             // otherwise fitment and orientation move up one position. Fewer than
@@ -270,30 +270,30 @@ namespace HouseClient
                         else if (title.Contains("房屋装修："))
                         {
                             eles = ele.GetElementsByTagName("select");
-                            string chouse = CurrentHouseData.ShortGanjiFitmentType;
+                            string fitment = CurrentHouseData.ShortGanjiFitmentType;
                             // Maps the short fitment code to this site's wording: "毛" stays "毛",
                             // "简" becomes "普通", "精" and "豪" become "高档", and anything else,
                             // including null, becomes "中档".
-                            switch (chouse)
+                            switch (fitment)
                             {
 
                                 case "毛":
-                                    chouse = "毛";
+                                    fitment = "毛";
                                     break;
                                 case "简":
-                                    chouse = "普通";
+                                    fitment = "普通";
                                     break;
 
                                 case "精":
                                 case "豪":
-                                    chouse = "高档";
+                                    fitment = "高档";
                                     break;
                                 default:
-                                    chouse = "中档";
+                                    fitment = "中档";
                                     break;
                         
                             }
-                            curPage.SetSelectByText(eles[0], chouse, 1);
+                            curPage.SetSelectByText(eles[0], fitment, 1);
 
                             curPage.SetSelectByText(eles[1], CurrentHouseData.ShortHouseOri, 0); 
                         
@@ -412,10 +412,10 @@ namespace HouseClient
                     {
                         curPage.SetSelectByText(field.Ele, "商品房", -1);
 
-                      string  chouse= (CurrentHouseData.HouseExtType & HouseExtType.Mortgaged) == HouseExtType.Mortgaged ? "按揭" : "一次性";
+                      string  payment= (CurrentHouseData.HouseExtType & HouseExtType.Mortgaged) == HouseExtType.Mortgaged ? "按揭" : "一次性";
 
                         TextField field2 = curPage.GetFieldByName("house[certificates]"); 
-                        curPage.SetSelectByText(field2.Ele, chouse, 0);
+                        curPage.SetSelectByText(field2.Ele, payment, 0);
                        
                     }
 
@@ -572,13 +572,13 @@ namespace HouseClient
             string mgrUrl = getMgrUrl();
             PostHelper.DownloadString(mgrUrl, CurUrl);
 
-            string deletUrl = "http://www.596fc.com/house/frontmgr.php?action=delete&houseid=" + CurDataRefId;
+            string deleteUrl = "http://www.596fc.com/house/frontmgr.php?action=delete&houseid=" + CurDataRefId;
 
             string ret = string.Empty;
             HousePostWebPage postdata = new HousePostWebPage();
             // The delete is a form post with no fields, sent to the delete URL with the listing id
             // in the query string. Success is recognised only by "删除成功" in the reply.
-            PostHelper.PostForm(deletUrl, deletUrl, postdata, null, ref ret);
+            PostHelper.PostForm(deleteUrl, deleteUrl, postdata, null, ref ret);
             if (ret.Contains("删除成功"))
             {
 

@@ -638,29 +638,29 @@ namespace HouseClient
             RefreshHouseList(1);
         }
 
-        void RefreshHouseList(int iCrrentPage)
+        void RefreshHouseList(int currentPage)
         {
             string url = "http://hot.xmfish.com/chanel/housebg/agenthome2.html?t=2"; // 二手房
-            if (iCrrentPage < 1) iCrrentPage = 1;
+            if (currentPage < 1) currentPage = 1;
 
-            if (iCrrentPage > 1) url += "&page=" + iCrrentPage.ToString();
+            if (currentPage > 1) url += "&page=" + currentPage.ToString();
             string str = PostHelper.DownloadString(url, url);
-            string sss = string.Empty;
+            string part = string.Empty;
             if (str.Contains(CurDataRefId))
             {
-                CrawlHelper.TrySubString(str, "-" + CurDataRefId + ".html", "重新发布", ref sss);
+                CrawlHelper.TrySubString(str, "-" + CurDataRefId + ".html", "重新发布", ref part);
 
                 string check = string.Empty;
-                CrawlHelper.TrySubString(sss, "check=\"", "\"", ref check);
+                CrawlHelper.TrySubString(part, "check=\"", "\"", ref check);
 
-                string url2 = "http://hot.xmfish.com/chanel/housebg/agentopr.html";
+                string repostUrl = "http://hot.xmfish.com/chanel/housebg/agentopr.html";
 
                 curPage = new HousePostWebPage();
                 curPage.SetValue("p1", "repost");
                 curPage.SetValue("p2", check);
                 curPage.SetValue("rpc", "2");
 
-                PostHelper.PostForm(url2, url2, curPage, null, ref str);
+                PostHelper.PostForm(repostUrl, repostUrl, curPage, null, ref str);
                 if (!string.IsNullOrEmpty(str))
                 {
                     string result = string.Empty;
@@ -682,13 +682,13 @@ namespace HouseClient
             else
             {
                 // <a title="首页" href="">首页</a> [Pages:9/9]
-                CrawlHelper.TrySubString(str, "[Pages:", "]", ref sss);
+                CrawlHelper.TrySubString(str, "[Pages:", "]", ref part);
 
-                string[] sunder = sss.Split('/');
-                int iMax = sunder.Length > 1 ? int.Parse(sunder[1]) : 1;
-                if (iCrrentPage < iMax)
+                string[] pages = part.Split('/');
+                int iMax = pages.Length > 1 ? int.Parse(pages[1]) : 1;
+                if (currentPage < iMax)
                 {
-                    RefreshHouseList(iCrrentPage + 1);
+                    RefreshHouseList(currentPage + 1);
                 }
                 else
                 {
