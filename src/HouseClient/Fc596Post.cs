@@ -179,8 +179,8 @@ namespace HouseClient
                         {
                             eles = ele.GetElementsByTagName("select");
                             HouseType housetype = CurrentHouseData.HouseType;
-                            // Room count uses fallback -1 and the other counts use 0. The meaning
-                            // of this third argument to SetSelectByText is not shown.
+                            // Room count uses fallback -1, which leaves the select as it is when no
+                            // option matches; the other counts fall back to the first option.
                             curPage.SetSelectByText(eles[0], housetype.RoomCount.ToString(), -1);
                             curPage.SetSelectByText(eles[1], housetype.OfficeCount.ToString(), 0);
                             curPage.SetSelectByText(eles[2], housetype.ToiletCount.ToString(), 0);

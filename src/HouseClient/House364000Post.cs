@@ -111,7 +111,7 @@ namespace HouseClient
             }
         }
 
-        #region 登录验证False
+        #region 登录验证
         public override bool CheckLogin()
         {
             // Logged in means the listing form page can be fetched and contains 标题.
